@@ -1,0 +1,9 @@
+using UnityEngine;
+
+/// <summary>
+/// Runs in edit mode, but has no members.
+/// </summary>
+[ExecuteInEditMode]
+public class EntrySceneEditor : MonoBehaviour {
+
+}

@@ -1,0 +1,183 @@
+using UnityEngine;
+using Holoville.HOTween;
+using TMPro;
+
+/// <summary>
+/// Tracks how many more pieces of each of the seven item types are needed to finish the next
+/// product, and shows the countdown for the chain being drawn.
+/// </summary>
+public class ProductCounter : MonoBehaviour
+{
+	public SpriteRenderer product;
+	public TextMeshPro counterLabel;
+	public Animator productCounterCheck;
+	private LevelData levelData;
+	
+	private int numLeft = 0;
+	private bool productsEnabled = true;
+	private int piecesPerProduct = 20;
+	/// <summary>
+	/// Pieces still needed per item type; reset to piecesPerProduct in Init and carried over
+	/// between chains.
+	/// </summary>
+	private int[] counts = new int[7];
+	/// <summary>
+	/// Finished products waiting to be handed out by CheckoutProductsToAdd, per item type.
+	/// </summary>
+	private int[] productsToAdd = new int[7];
+	/// <summary>
+	/// -1 means no chain is being counted, so the Add, Remove and End calls do nothing.
+	/// </summary>
+	private int currentItem = -1;
+	private int bounceTriggerID = Animator.StringToHash("Bounce");
+	
+	public void Init(int numPiecesPerProduct)
+	{
+		piecesPerProduct = numPiecesPerProduct;
+		
+		levelData = GameController.shared.levelData;
+		productsEnabled = levelData.productsEnabled;
+		for (int i=0;i<7;i++)
+		{
+			counts[i] = piecesPerProduct;
+			productsToAdd[i] = 0;
+		}
+	}
+	
+	/// <summary>
+	/// Hands out the pending products of the lowest item type that has any and clears that entry;
+	/// returns 0 with itemType -1 when nothing is pending.
+	/// </summary>
+	public int CheckoutProductsToAdd(out int itemType)
+	{
+		int amount = 0;
+		itemType = -1;
+		for (int i=0;i<7;i++)
+		{
+			if (productsToAdd[i] > 0)
+			{
+				itemType = i;
+				amount = productsToAdd[i];
+				productsToAdd[i] = 0;
+				break;
+			}
+		}
+		
+		return amount;
+	}
+	
+	/// <summary>
+	/// Counts a piece collected outside a drawn chain. The counter wraps, so with 20 per product a
+	/// count of 1 becomes 20 and one product is queued.
+	/// </summary>
+	public void CountCollectedPiece(Piece pc)
+	{
+		if (productsEnabled && pc.pieceType == Baklava.PieceType.RegularPiece)
+		{
+			int type = pc.itemType;
+			counts[type]--;
+			if (counts[type] <= 0)
+			{
+				counts[type] += piecesPerProduct;
+				productsToAdd[type]++;
+			}
+		}
+	}
+	
+	public void StartChain(Piece pc)
+	{
+		if (productsEnabled)
+		{
+			if (pc.pieceType == Baklava.PieceType.RegularPiece)
+			{
+                this.gameObject.SetActive(true);
+                currentItem = pc.itemType;
+				product.sprite = GameResources.shared.productSprites[currentItem];
+
+				// The first piece of the chain already counts, so with 20 needed the label starts
+				// at 19.
+				numLeft = counts[currentItem] - 1;
+				counterLabel.text = numLeft.ToString();
+                ((Component)counterLabel).gameObject.SetActive(true);
+                ((Component)productCounterCheck).gameObject.SetActive(false);
+			}
+			else
+			{
+				currentItem = -1;
+			}
+		}
+	}
+	
+	public void AddToCurrentChain(int chainLength)
+	{
+		if (currentItem != -1)
+		{
+			numLeft--;
+			int num = numLeft;
+			// numLeft may go negative once the chain passes a full product; the label is clamped
+			// at 0.
+			if (num < 0)
+			{
+				num = 0;
+			}
+			counterLabel.text = num.ToString();
+			
+			if (chainLength >= 3)
+			{
+				if (num == 0)
+				{
+                    ((Component)counterLabel).gameObject.SetActive(false);
+                    ((Component)productCounterCheck).gameObject.SetActive(true);
+				}
+				// Bounces when the chain first reaches a full product, or on a chain of three that
+				// is already past one.
+				if (numLeft == 0 || (numLeft < 0 && chainLength == 3))
+				{
+					GetComponent<Animator>().SetTrigger(bounceTriggerID);
+				}
+			}
+		}
+	}
+	
+	public void RemoveFromCurrentChain(int chainLength, int shortenAmount)
+	{
+		if (currentItem != -1)
+		{
+			numLeft += shortenAmount;
+			int num = numLeft;
+			if (num < 0)
+			{
+				num = 0;
+			}
+			
+			// Brings the number back when shortening drops below a full product, or below the
+			// three-piece minimum.
+			if (num > 0 || chainLength < 3)
+			{
+                ((Component)counterLabel).gameObject.SetActive(true);
+                ((Component)productCounterCheck).gameObject.SetActive(false);
+			}
+			counterLabel.text = num.ToString();
+		}
+	}	
+	
+	public void EndChain(bool collected)
+	{
+		if (currentItem != -1)
+		{	
+			if (collected)
+			{
+				// A long chain can finish more than one product. With 20 per product, numLeft -25
+				// queues two products and leaves 15.
+				while (numLeft <= 0)
+				{
+					numLeft += piecesPerProduct;
+					productsToAdd[currentItem]++;
+				}
+				counts[currentItem] = numLeft;
+			}
+            this.gameObject.SetActive(false);
+            currentItem = -1;
+		}
+	}
+}
