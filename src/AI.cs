@@ -50,7 +50,7 @@ using Baklava;
 					aChain.Add(curPiece.PieceIndex());
 
 					// look at the neighbors
-					List<Piece> neighbors = BoardHelper.AllNeighbors<Piece>(pieces, _numRows, _numCols, curPiece.row, curPiece.col);
+					List<Piece> neighbors = new List<Piece>(BoardHelper.AllNeighbors<Piece>(pieces, _numRows, _numCols, curPiece.row, curPiece.col));
 					// Fast path: a piece with two chainable neighbours already makes a chain of
 					// three.
 					foreach (Piece neighbor in neighbors)
@@ -88,7 +88,7 @@ using Baklava;
 								aChain.Add(moreToLook[0]);
 								moreToLook.RemoveAt(0);
 								pieces[newPiece.row, newPiece.col] = null;
-								List<Piece> moreNeighbors = BoardHelper.AllNeighbors<Piece>(pieces, _numRows, _numCols, newPiece.row, newPiece.col);
+								List<Piece> moreNeighbors = new List<Piece>(BoardHelper.AllNeighbors<Piece>(pieces, _numRows, _numCols, newPiece.row, newPiece.col));
 								foreach (Piece neighbor in moreNeighbors)
 								{
 									// if this neighbor is chainable then add it

@@ -738,7 +738,7 @@ public class Board : MonoBehaviour {
 			// Only user-move collections hit the adjacent pieces. Explosions and power-ups do not
 			// spread to neighbours from each collected piece.
 			if (collectionType == CollectionType.UserMove) {
-				List<Piece> neighbors = BoardHelper.EffectiveNeighbors<Piece>(pieceScripts, _numRows, _numCols, row, column);
+				List<Piece> neighbors = new List<Piece>(BoardHelper.EffectiveNeighbors<Piece>(pieceScripts, _numRows, _numCols, row, column));
 				foreach (Piece nghPc in neighbors) {
 					if (nghPc != null) {
 						HandleSingleNeighboringExplosion(nghPc, animationDelay, collectionType, pc);
@@ -1050,7 +1050,7 @@ public class Board : MonoBehaviour {
 		if (ps != null) {
 			
 			// Rule: Any neighbor with a jelly piece counts as a jelly kill for stars, no matter chain or superitem.
-			List<Piece> neighbors = BoardHelper.EffectiveNeighbors<Piece>(pieceScripts, _numRows, _numCols, row, col);
+			List<Piece> neighbors = new List<Piece>(BoardHelper.EffectiveNeighbors<Piece>(pieceScripts, _numRows, _numCols, row, col));
 			foreach (Piece pc in neighbors) {
 				if (pc != null && pc.pieceType == PieceType.JellyPiece) {
 					currentMoveData.didKillJelly = true;
@@ -2613,7 +2613,7 @@ public class Board : MonoBehaviour {
             UIController.imageSetType == UIController.ImageSetType.IPadRetina) {
             scale *= 0.75f;
         }
-        else if (UIController.imageSetType == UIController.ImageSetType.IPhone) {
+        else if (UIController.imageSetType == UIController.ImageSetType.IPhoneFour || UIController.imageSetType == UIController.ImageSetType.IPhoneFive) {
             if (_numRows == 8) {
                 scale *= 0.9f;
             }

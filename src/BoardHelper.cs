@@ -205,7 +205,7 @@ public class BoardHelper {
 	/// Yields the up to eight surrounding cells, counter-clockwise from the left, skipping any that
 	/// fall outside the board.
 	/// </summary>
-	public static IEnumerable AllNeighbors<T>(T[,] pieces, int numRows, int numCols, int row, int col) {
+	public static IEnumerable<T> AllNeighbors<T>(T[,] pieces, int numRows, int numCols, int row, int col) {
 		if (col > 0)
 			yield return pieces[row, col - 1];
 		if (row < numRows-1 && col > 0)
@@ -227,7 +227,7 @@ public class BoardHelper {
 	/// <summary>
 	/// Yields only the up to four orthogonal neighbours; diagonals do not pass explosions on.
 	/// </summary>
-	public static IEnumerable EffectiveNeighbors<T>(T[,] explosions, int numRows, int numCols, int row, int col) {
+	public static IEnumerable<T> EffectiveNeighbors<T>(T[,] explosions, int numRows, int numCols, int row, int col) {
 		if (col > 0)
 			yield return explosions[row, col-1];
 		if (row < numRows-1)

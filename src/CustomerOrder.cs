@@ -99,7 +99,7 @@ public class CustomerOrder : MonoBehaviour {
 			CollectionGoal collectionGoal = (CollectionGoal)goal;
 			PieceDescriptor descriptor = collectionGoal.descriptor;
 			itemType = descriptor.itemType;
-			if (descriptor.pieceType == PieceType.NormalPiece) {
+			if (descriptor.pieceType == PieceType.ItemPiece) {
 				// itemType indexes the sprite arrays directly, so it must lie within their bounds.
 				spriteRenderer.sprite = GameResources.shared.bigPieceSprites[itemType];
 			} else if (descriptor.pieceType == PieceType.ProductPiece) {

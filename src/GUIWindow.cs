@@ -90,7 +90,7 @@ public class GUIWindow : MonoBehaviour
 			} else if (guiLevel.ToLowerInvariant() == "age") {
 				UIController.shared.ShowAgeRegisterPopup(5000, 30000, null);
 			} else if (guiLevel.ToLowerInvariant() == "iap") {
-				UserData.current.MakeIAP("com.dalvelor.baklava.xmcoin");
+				UserData.current.MakeIAP(Baklava.IAPS.ExtraMiniCoinPackId);
 			} else {
 				string firstCharacter = guiLevel.Substring(0,1);
 				if (firstCharacter == "Q" || firstCharacter == "q") {

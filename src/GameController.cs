@@ -291,7 +291,7 @@ public class GameController : MonoBehaviour
 		PowerUpType powerUpType = UserData.current.ShouldDisplayPowerUpUnlockAtLevelStart(this.levelData);
 		// At most one opening popup is shown, in this priority order; each blocks input until
 		// shown.
-		if (powerUpType != PowerUpType.PowerUp_None)
+		if (powerUpType != PowerUpType.None)
 		{
 			this.StartWaitingForInitialPopup();
 			base.StartCoroutine(this.ShowPowerUpUnlockPopup(powerUpType));

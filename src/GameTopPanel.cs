@@ -6,6 +6,9 @@ using Baklava;
 // Instance of TopPanel implemented for all game modes and now also for Junior Baklava. 
 public class GameTopPanel : TopPanel {
 
+	const int MaxOrders = 3;  // Orders served at once
+	const int MaxNextOrders = 3;  // Upcoming orders shown, one per next placeholder
+
 	protected override void Init() {
 		// Goals are cloned so collecting decrements copies, leaving the level data's goals
 		// untouched for replays.

@@ -41,7 +41,7 @@ public class ItemPiece : Piece
 	{
 		// Only plain items without a package or a super item can be mixed. A null list means any
 		// item type is allowed.
-		if (pieceType == PieceType.None && _package == null && attachedSuperItem == null)
+		if (pieceType == PieceType.ItemPiece && _package == null && attachedSuperItem == null)
 		{
 			if (mixableItemTypes == null)
 			{
@@ -403,7 +403,7 @@ public class ItemPiece : Piece
 		// In addition to the base rule, a plain item also chains with a ToGoPiece of the same item
 		// type. This rule is one-directional, since the check depends on this piece's type.
 		bool ret = _isCollectable && piece != null && piece.isCollectable
-			&& (piece.pieceType == descriptor.pieceType || (descriptor.pieceType == PieceType.None && piece.pieceType == PieceType.ToGoPiece))
+			&& (piece.pieceType == descriptor.pieceType || (descriptor.pieceType == PieceType.ItemPiece && piece.pieceType == PieceType.ToGoPiece))
 				&& piece.itemType == descriptor.itemType;
 		return ret;
 	}

@@ -108,7 +108,7 @@ public class LifePurchasePopup : SmallBaklavaPopup
     {
         if(AuthenticationManager.shared.IsFacebookLoggedIn())
         {
-            controller.ShowFriendsDialog(BaklavaData.BaklavaMessageType.LifeRequested);
+            controller.ShowFriendsDialog(BaklavaData.BaklavaMessageType.LifeRequested, false);
             return;
         }
         else if (AuthenticationManager.shared.IsFacebookLoginPossible())
@@ -135,7 +135,7 @@ public class LifePurchasePopup : SmallBaklavaPopup
 
             if (AuthenticationManager.shared.IsFacebookLoggedIn())
             {
-                controller.ShowFriendsDialog(BaklavaData.BaklavaMessageType.LifeRequested);
+                controller.ShowFriendsDialog(BaklavaData.BaklavaMessageType.LifeRequested, false);
                 return;
             }
             else

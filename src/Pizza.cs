@@ -46,7 +46,7 @@ public class Pizza : Piece
     /*
      * Returns true if it has to wait for the slice to be collected
      */
-    public bool SuperItemExplosionWithAnimationDelay(float animationDelay)
+    public override bool SuperItemExplosionWithAnimationDelay(float animationDelay)
     {
         return false; // NO SUPERITEMS FOR THIS
     }

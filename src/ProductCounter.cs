@@ -72,7 +72,7 @@ public class ProductCounter : MonoBehaviour
 	/// </summary>
 	public void CountCollectedPiece(Piece pc)
 	{
-		if (productsEnabled && pc.pieceType == Baklava.PieceType.RegularPiece)
+		if (productsEnabled && pc.pieceType == Baklava.PieceType.ItemPiece)
 		{
 			int type = pc.itemType;
 			counts[type]--;
@@ -88,7 +88,7 @@ public class ProductCounter : MonoBehaviour
 	{
 		if (productsEnabled)
 		{
-			if (pc.pieceType == Baklava.PieceType.RegularPiece)
+			if (pc.pieceType == Baklava.PieceType.ItemPiece)
 			{
                 this.gameObject.SetActive(true);
                 currentItem = pc.itemType;

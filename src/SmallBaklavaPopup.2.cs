@@ -4,7 +4,7 @@ using Baklava;
 /// <summary>
 /// Base for small popups; it puts the small common frame at the background's origin at unit scale.
 /// </summary>
-public class SmallBaklavaPopup : BaklavaPopup
+public partial class SmallBaklavaPopup : BaklavaPopup
 {
     protected override void ProvideCommon()
     {

@@ -4,7 +4,7 @@ using TMPro;
 /// <summary>
 /// Base for small pop-ups that carry a set of optional button labels.
 /// </summary>
-public class SmallBaklavaPopup : BaklavaPopup {
+public partial class SmallBaklavaPopup : BaklavaPopup {
 	public TextMeshPro textAndTextboxLabel;
 	
 	public TextMeshPro yesButtonLabel;

@@ -62,7 +62,7 @@ public class ToGoPiece : Piece
 	/// </summary>
 	public override bool Chainable (Piece piece)
 	{
-		if(piece != null && piece.isCollectable && piece.pieceType == PieceType.Normal && piece.itemType == descriptor.itemType)
+		if(piece != null && piece.isCollectable && piece.pieceType == PieceType.ItemPiece && piece.itemType == descriptor.itemType)
 		{
 			return true;
 		}

@@ -523,12 +523,12 @@ public class UIController : MonoBehaviour
     
     private void ShowBlackLayer()
     {
-        blackLayer.SetIsBlack(true, animate:true);
+        blackLayer.SetIsBlack(true, shouldAnimate:true);
     }
     
     private void HideBlackLayer()
     {
-        blackLayer.SetIsBlack(false, animate:true);
+        blackLayer.SetIsBlack(false, shouldAnimate:true);
     }
     
     /// <summary>
@@ -544,13 +544,13 @@ public class UIController : MonoBehaviour
         
         if (showBlockLayer)
         {
-            blockLayer.SetIsBlack(true, animate:true);
+            blockLayer.SetIsBlack(true, shouldAnimate:true);
         }
     }
     
     public void EndWait()
     {
-        blockLayer.SetIsBlack(false, animate:true);
+        blockLayer.SetIsBlack(false, shouldAnimate:true);
         
         if (EasyTouch.instance != null)
         {
@@ -648,6 +648,7 @@ public class UIController : MonoBehaviour
     public void SwitchToEntryScene()
     {
         AuthenticationManager.shared.WillLoadEntryScene();
+        EventManager.WillSwitchToEntryScene();
         Application.LoadLevel("EntryScene");
     }
 
@@ -841,7 +842,7 @@ public class UIController : MonoBehaviour
     {                
         WarningPopup popup = (UnityEngine.Object.Instantiate(warningPrefab) as GameObject).GetComponent<WarningPopup>();
         popup.Init(this);
-        popup.SetTexts(title, firstLine, secondLine, unrecoverableError:true);
+        popup.SetTexts(title, firstLine, secondLine, shouldLockScreen:true);
         ShowBaklavaPopup(popup);
     }
 

@@ -16,7 +16,7 @@ public class UpcomingOrder : MonoBehaviour {
   public void LoadType(PieceDescriptor descriptor) {
     itemType = descriptor.itemType;
     // Other piece types keep whatever sprite the object already has.
-    if (descriptor.pieceType == PieceType.CarameldePiece) {
+    if (descriptor.pieceType == PieceType.ItemPiece) {
       gameObject.GetComponent<SpriteRenderer>().sprite = GameResources.shared.pieceSprites[itemType];
     } else if (descriptor.pieceType == PieceType.ProductPiece) {
       gameObject.GetComponent<SpriteRenderer>().sprite = GameResources.shared.productSprites[itemType];

@@ -1796,9 +1796,9 @@ public class UserData : MonoBehaviour {
 	/// </summary>
 	public void IAPReceiptReceived(string receipt, PurchasableItem boughtItem) {
 		this.ProcessReceipt(receipt, boughtItem.priceInLocalCurrency.ToString() + " " + boughtItem.isoCurrencySymbol);
-		if (boughtItem.Id == "com.dalvelor.baklava.sp1") {
+		if (boughtItem.Id == IAPS.StarterPackOneId) {
 			DidBuyStarterPack(1);
-		} else if (boughtItem.Id == "com.dalvelor.baklava.sp2") {
+		} else if (boughtItem.Id == IAPS.StarterPackTwoId) {
 			DidBuyStarterPack(2);
 		}
 	}

@@ -314,7 +314,7 @@ public class UserSocialData {
 						message.additionalParameter = XmlConvert.ToInt32(splitData[1]);
 					}
 					message.messageType = BaklavaData.DataFunctions.MessageTypeFromString(data);
-					if ((message.messageType == BaklavaData.BaklavaMessageType.AppInvite) || (message.messageType == BaklavaData.BaklavaMessageType.None)) {
+					if ((message.messageType == BaklavaData.BaklavaMessageType.AppInvite) || (message.messageType == BaklavaData.BaklavaMessageType.Unknown)) {
 						// Delete App Invites as they're non-functional now
 						FB.API("/v2.3/" + message.messageId, Facebook.HttpMethod.DELETE);
 					} else {

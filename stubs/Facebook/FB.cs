@@ -1,0 +1,153 @@
+// Stand-in for the Facebook SDK (FB, FBResult): the one local user and its incoming app requests live in facebook.json; answers come on the next frame.
+using System;
+using System.Collections.Generic;
+using Facebook;
+using UnityEngine;
+
+public static class FB
+{
+	private const string StateFile = "facebook.json";
+
+	public static bool IsInitialized { get; private set; }
+	public static bool IsLoggedIn { get; private set; }
+	public static string AccessToken { get; private set; }
+
+	// A missing facebook.json is written with a default user and no requests, for a tester to edit.
+	public static void Init(Action onInitComplete, Action<bool> onHideUnity)
+	{
+		Debug.Log("FB: Init");
+		Dictionary<string, object> state = ServiceStub.Load(StateFile);
+		if (state.Count == 0)
+		{
+			state["user"] = new Dictionary<string, object> { { "id", "10000000000001" }, { "name", "Local Player" } };
+			state["appRequests"] = new List<object>();
+			ServiceStub.Save(StateFile, state);
+		}
+		ServiceStub.NextFrame(() =>
+		{
+			IsInitialized = true;
+			onInitComplete();
+		});
+	}
+
+	public static void ActivateApp()
+	{
+		Debug.Log("FB: ActivateApp");
+	}
+
+	// Logs in the file's "user"; with none the login is cancelled.
+	public static void Login(string scope, Action<FBResult> callback)
+	{
+		ServiceStub.NextFrame(() =>
+		{
+			Dictionary<string, object> user = User();
+			IsLoggedIn = user != null;
+			AccessToken = IsLoggedIn ? Token(user) : null;
+			Debug.Log("FB: Login(" + scope + ") " + (IsLoggedIn ? "as " + user["id"] : "cancelled"));
+			callback(new FBResult(IsLoggedIn ? ServiceStub.Write(new Dictionary<string, object> { { "access_token", AccessToken }, { "user_id", user["id"] } }, false) : "{\"cancelled\":true}"));
+		});
+	}
+
+	public static void Logout()
+	{
+		Debug.Log("FB: Logout");
+		IsLoggedIn = false;
+		AccessToken = null;
+	}
+
+	// GET .../apprequests answers the file's "appRequests"; DELETE /<id> removes that request.
+	public static void API(string query, HttpMethod method, Action<FBResult> callback = null, Dictionary<string, string> formData = null)
+	{
+		ServiceStub.NextFrame(() =>
+		{
+			Dictionary<string, object> state = ServiceStub.Load(StateFile);
+			List<object> requests = ServiceStub.Items(state, "appRequests");
+			Dictionary<string, object> answer = new Dictionary<string, object>();
+			if (method == HttpMethod.GET && query.EndsWith("/apprequests"))
+				answer["data"] = requests;
+			else if (method == HttpMethod.DELETE)
+			{
+				string id = query.Substring(query.LastIndexOf('/') + 1);
+				answer["success"] = requests.RemoveAll(r => id.Equals(((Dictionary<string, object>)r)["id"])) > 0;
+				ServiceStub.Save(StateFile, state);
+			}
+			else
+				answer["error"] = new Dictionary<string, object> { { "message", "not served by the stand-in" } };
+			string text = ServiceStub.Write(answer, false);
+			Debug.Log("FB: API " + method + " " + query + " answered " + text);
+			if (callback != null)
+				callback(new FBResult(text));
+		});
+	}
+
+	// Answers a new request id and the recipients passed.
+	public static void AppRequest(string message, string[] to = null, List<object> filters = null, string[] excludeIds = null, int? maxRecipients = null, string data = "", string title = "", Action<FBResult> callback = null)
+	{
+		ServiceStub.NextFrame(() =>
+		{
+			string text = ServiceStub.Write(new Dictionary<string, object> { { "request", Guid.NewGuid().ToString("N") }, { "to", to ?? new string[0] } }, false);
+			Debug.Log("FB: AppRequest(" + message + ", data " + data + ") answered " + text);
+			if (callback != null)
+				callback(new FBResult(text));
+		});
+	}
+
+	// The GameSparks stand-in's check of a token FB gave: the file's user when the token is its own.
+	internal static Dictionary<string, object> UserForToken(string token)
+	{
+		Dictionary<string, object> user = User();
+		return user != null && Token(user) == token ? user : null;
+	}
+
+	private static Dictionary<string, object> User()
+	{
+		object user;
+		ServiceStub.Load(StateFile).TryGetValue("user", out user);
+		return user as Dictionary<string, object>;
+	}
+
+	private static string Token(Dictionary<string, object> user)
+	{
+		return "local-token-" + user["id"];
+	}
+}
+
+public class FBResult
+{
+	public string Text { get; private set; }
+
+	internal FBResult(string text)
+	{
+		Text = text;
+	}
+}
+
+namespace Facebook
+{
+	public enum HttpMethod
+	{
+		GET,
+		POST,
+		DELETE
+	}
+}
+
+namespace Facebook.MiniJSON
+{
+	public static class Json
+	{
+		// Dictionary<string, object>, List<object>, long, double, string, bool or null.
+		public static object Deserialize(string json)
+		{
+			return ServiceStub.Parse(json);
+		}
+	}
+}
+
+// Imported by src, nothing in it is used.
+namespace Facebook.Unity
+{
+	internal class Unused
+	{
+	}
+}
