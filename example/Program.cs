@@ -2,7 +2,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Reflection;
 using TMPro;
 using UnityEngine;
 
@@ -111,16 +110,10 @@ public static class Game
 		Host.Step();
 	}
 
-	// The engine's objects (in creation order).
-	static List<GameObject> Objects()
-	{
-		return new List<GameObject>((List<GameObject>)typeof(Host).GetField("objects", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null));
-	}
-
 	// The newest active object of that name (popups opened last sit on top).
 	public static GameObject Find(string name)
 	{
-		List<GameObject> all = Objects();
+		IList<GameObject> all = Host.Objects;
 		foreach (StringComparison how in new[] { StringComparison.Ordinal, StringComparison.OrdinalIgnoreCase })
 			for (int i = all.Count - 1; i >= 0; i--)
 				if (all[i].activeInHierarchy && (string.Equals(all[i].name, name, how) || string.Equals(Named(all[i]), name, how)))
@@ -154,7 +147,7 @@ public static class Game
 	{
 		List<GameObject> shown = new List<GameObject>();
 		Dictionary<string, int> count = new Dictionary<string, int>();
-		foreach (GameObject g in Objects())
+		foreach (GameObject g in Host.Objects)
 		{
 			if (!g.activeInHierarchy || What(g) == null)
 				continue;
@@ -169,7 +162,7 @@ public static class Game
 			Vector2 p = ScreenPoint(g);
 			Host.Log(string.Format("  {0}  {1}  at {2:0},{3:0}", count[g.name] > 1 ? Named(g) : g.name, What(g), p.x, p.y));
 		}
-		foreach (GameObject g in Objects())
+		foreach (GameObject g in Host.Objects)
 		{
 			AudioSource a = g.GetComponent<AudioSource>();
 			if (g.activeInHierarchy && a != null && a.isPlaying && a.clip != null)

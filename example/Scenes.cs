@@ -100,6 +100,10 @@ public static class Make
 		g.tag = tag;
 		Camera cam = g.AddComponent<Camera>();
 		cam.orthographicSize = size;
+		// The UI camera draws over the main one and sees only the UI layer, the main one everything else.
+		bool ui = tag == "UICamera";
+		cam.depth = ui ? 1 : 0;
+		cam.cullingMask = ui ? 1 << Scenes.UILayer : ~(1 << Scenes.UILayer);
 		return cam;
 	}
 

@@ -51,7 +51,7 @@ public class LevelData : LevelDataCore
 	public TugOfWarGoal tugGoal;
 
 	/// <summary>
-	/// 300 per move, counting a level without a move limit as 3 moves.
+	/// 1000 points a move, or 1000 on a level without a move limit.
 	/// </summary>
 	public int scoreForThreeStars;
 
@@ -155,7 +155,7 @@ public class LevelData : LevelDataCore
 			tugGoal.normalizer = tugNormalizer;
 		}
 
-		scoreForThreeStars = 300 * (doesHaveMoveLimit ? movesLeft : 3);
+		scoreForThreeStars = doesHaveMoveLimit ? 1000 * movesLeft : 1000;
 		replacePizzas = goals != null && goals.Exists(goal => goal.goalType == GoalType.PizzaSliceCollect);
 	}
 }

@@ -1,6 +1,7 @@
 // Stand-in for the EasyTouch plug-in: turns the touches the host feeds in into gesture events, raised each frame before Update.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 public class Gesture
@@ -58,6 +59,14 @@ public class EasyTouch
 	static EasyTouch()
 	{
 		Host.BeforeUpdate += Frame;
+		// Reset destroys every object, so the handlers go too.
+		Host.Resetting += () =>
+		{
+			enabled = true;
+			fingers.Clear();
+			queue.Clear();
+			On_TouchStart = On_TouchDown = On_TouchUp = On_DragStart = On_Drag = On_DragEnd = On_SwipeStart = On_Swipe = On_SwipeEnd = null;
+		};
 	}
 
 	// While disabled, touches are still tracked but no event is raised.
@@ -91,36 +100,40 @@ public class EasyTouch
 	}
 
 	// The active object whose enabled BoxCollider2D or BoxCollider (size, offset or centre, world scale)
-	// holds the point seen through the main camera. Of several, the nearest to the camera wins: the
-	// camera looks along +z, so that is the smallest z, which a ray from it would meet first; on equal
-	// z the one created last.
+	// holds the point, tried through each enabled camera from the highest depth down on the objects whose
+	// layer is in its culling mask; the first camera that hits wins. Of several hits, the nearest to the
+	// camera wins: the camera looks along +z, so that is the smallest z, which a ray from it would meet
+	// first; on equal z the one created last.
 	internal static GameObject Pick(Vector2 screenPosition)
 	{
-		Camera camera = Camera.main;
-		if (camera == null)
+		IEnumerable<Camera> cameras = Host.objects.Where(g => g.activeInHierarchy && g.camera != null && g.camera.enabled).Select(g => g.camera);
+		foreach (Camera camera in cameras.OrderByDescending(c => c.depth))
 		{
-			return null;
-		}
-		Vector3 world = camera.ScreenToWorldPoint(screenPosition);
-		GameObject best = null;
-		foreach (GameObject g in Host.objects)
-		{
-			if (!g.activeInHierarchy || (best != null && g.transform.position.z > best.transform.position.z))
+			Vector3 world = camera.ScreenToWorldPoint(screenPosition);
+			GameObject best = null;
+			foreach (GameObject g in Host.objects)
 			{
-				continue;
-			}
-			Vector3 p = g.transform.InverseTransformPoint(world);
-			foreach (Component c in g.components)
-			{
-				BoxCollider2D b2 = c as BoxCollider2D;
-				BoxCollider b3 = c as BoxCollider;
-				if ((b2 != null && b2.enabled && Inside(p, b2.offset, b2.size)) || (b3 != null && b3.enabled && Inside(p, b3.center, b3.size)))
+				if (!g.activeInHierarchy || (camera.cullingMask & 1 << g.layer) == 0 || (best != null && g.transform.position.z > best.transform.position.z))
 				{
-					best = g;
+					continue;
+				}
+				Vector3 p = g.transform.InverseTransformPoint(world);
+				foreach (Component c in g.components)
+				{
+					BoxCollider2D b2 = c as BoxCollider2D;
+					BoxCollider b3 = c as BoxCollider;
+					if ((b2 != null && b2.enabled && Inside(p, b2.offset, b2.size)) || (b3 != null && b3.enabled && Inside(p, b3.center, b3.size)))
+					{
+						best = g;
+					}
 				}
 			}
+			if (best != null)
+			{
+				return best;
+			}
 		}
-		return best;
+		return null;
 	}
 
 	static bool Inside(Vector3 p, Vector2 center, Vector2 size)

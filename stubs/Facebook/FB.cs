@@ -12,6 +12,15 @@ public static class FB
 	public static bool IsLoggedIn { get; private set; }
 	public static string AccessToken { get; private set; }
 
+	static FB()
+	{
+		Host.Resetting += () =>
+		{
+			IsInitialized = IsLoggedIn = false;
+			AccessToken = null;
+		};
+	}
+
 	// A missing facebook.json is written with a default user and no requests, for a tester to edit.
 	public static void Init(Action onInitComplete, Action<bool> onHideUnity)
 	{

@@ -28,6 +28,18 @@ namespace GameSparks.Core
 		public static int RequestQueueCount { get { return queue.Count; } }
 		public static int DurableQueueCount { get { return queue.FindAll(p => p.durable).Count; } }
 
+		static GS()
+		{
+			Host.Resetting += () =>
+			{
+				Stop();
+				queue.Clear();
+				playerId = null;
+				online = false;
+				GameSparks.Api.Messages.GSMessage.Handler = null;
+			};
+		}
+
 		// Host/test switch: false takes the server offline, true brings it back (from the next frame).
 		public static void SetAvailable(bool available)
 		{

@@ -129,6 +129,18 @@ internal static class ServiceStub
 		return items;
 	}
 
+	// Actions waiting for the next frame; Reset drops them.
+	static List<Action> nextFrame = new List<Action>();
+
+	static ServiceStub()
+	{
+		Host.Resetting += () =>
+		{
+			nextFrame.ForEach(a => Host.BeforeUpdate -= a);
+			nextFrame.Clear();
+		};
+	}
+
 	// Runs the action once, at the start of the next engine frame.
 	public static void NextFrame(Action action)
 	{
@@ -136,8 +148,10 @@ internal static class ServiceStub
 		once = () =>
 		{
 			Host.BeforeUpdate -= once;
+			nextFrame.Remove(once);
 			action();
 		};
+		nextFrame.Add(once);
 		Host.BeforeUpdate += once;
 	}
 }

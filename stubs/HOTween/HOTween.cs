@@ -42,6 +42,11 @@ namespace Holoville.HOTween
 		static HOTween()
 		{
 			Host.AfterUpdate += Update;
+			Host.Resetting += () =>
+			{
+				tweens.ForEach(t => t.Kill());
+				tweens.Clear();
+			};
 		}
 
 		public static Tweener To(object target, float duration, TweenParms parms)

@@ -108,6 +108,11 @@ namespace I2.Loc
 		static string[] codes = { "English", "en", "Japanese", "ja" };
 		static string language = "English";
 
+		static LocalizationManager()
+		{
+			Host.Resetting += () => language = "English";
+		}
+
 		public static string CurrentLanguage
 		{
 			get

@@ -62,6 +62,19 @@ public static class Unibiller
 	public static event Action<PurchaseEvent> onPurchaseCompleteEvent;
 	public static event Action<PurchasableItem> onPurchaseDeferred;
 
+	static Unibiller()
+	{
+		Host.Resetting += () =>
+		{
+			Initialised = PayForTests = false;
+			onBillerReady = null;
+			onTransactionsRestored = null;
+			onPurchaseCancelled = onPurchaseFailed = onPurchaseDeferred = null;
+			onPurchaseCompleteEvent = null;
+			purchaseCounts.Clear();
+		};
+	}
+
 	public static void Initialise(List<PurchasableItem> runtimeItems)
 	{
 		Debug.Log("Unibill: Initialise");

@@ -73,6 +73,9 @@ namespace UnityEngine
 	public class Camera : Behaviour
 	{
 		public float orthographicSize = 5;
+		// Cameras draw (and EasyTouch picks) from the highest depth down; each sees the layers whose bit is in cullingMask.
+		public float depth;
+		public int cullingMask = -1;
 		public Rect rect = new Rect(0, 0, 1, 1);
 		public RenderTexture targetTexture;
 		public Matrix4x4 projectionMatrix = Matrix4x4.identity;

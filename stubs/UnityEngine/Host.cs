@@ -13,6 +13,8 @@ namespace UnityEngine
 		public static float FrameStep = 1 / 30f;
 		public static event Action BeforeUpdate;
 		public static event Action AfterUpdate;
+		// Raised first thing in Reset: the stand-ins with static state clear what a run left (BeforeUpdate and AfterUpdate stay).
+		public static event Action Resetting;
 		public static Action<string> Logger;
 		// Exceptions game code threw into the engine (logged as Debug.LogException does).
 		public static int ExceptionCount;
@@ -28,6 +30,8 @@ namespace UnityEngine
 		}
 
 		internal static List<GameObject> objects = new List<GameObject>();
+		// The engine's objects in creation order, read-only (a live view).
+		public static readonly IList<GameObject> Objects = objects.AsReadOnly();
 		internal static List<Invocation> invokes = new List<Invocation>();
 		internal static List<Coroutine> routines = new List<Coroutine>();
 		internal static List<KeyValuePair<Object, float>> doomed = new List<KeyValuePair<Object, float>>();
@@ -183,6 +187,8 @@ namespace UnityEngine
 
 		public static void Reset()
 		{
+			if (Resetting != null)
+				Resetting();
 			foreach (GameObject g in objects.ToArray())
 				if (g.tr.par == null)
 					DestroyNow(g);
