@@ -105,7 +105,7 @@ public static class Prefabs
 		}
 		c.starDisplay.starParticle = Particle("starParticle");
 		FacebookPanel fb = c.facebookPanel;
-		fb.transform.localPosition = new Vector3(0, -h / 2 - 120, -1);
+		fb.transform.localPosition = new Vector3(0, -h / 2 - 70, -1);
 		Make.Draw(fb.joinFacebook, 400, 100);
 		fb.avatars = new Avatar[3];
 		fb.userNameLabels = new TextMeshPro[3];
@@ -113,9 +113,9 @@ public static class Prefabs
 		for (int i = 0; i < 3; i++)
 		{
 			fb.avatars[i] = Avatar("avatar" + (i + 1), fb.topScores.transform, 80);
-			fb.avatars[i].transform.localPosition = new Vector3(-150 + 150 * i, 20, 0);
-			fb.userNameLabels[i] = Make.Add<TextMeshPro>("userNameLabel" + (i + 1), fb.topScores.transform, -150 + 150 * i, -40);
-			fb.scoreLabels[i] = Make.Add<TextMeshPro>("scoreLabel" + (i + 1), fb.topScores.transform, -150 + 150 * i, -80);
+			fb.avatars[i].transform.localPosition = new Vector3(-150 + 150 * i, 30, 0);
+			fb.userNameLabels[i] = Make.Add<TextMeshPro>("userNameLabel" + (i + 1), fb.topScores.transform, -150 + 150 * i, -20);
+			fb.scoreLabels[i] = Make.Add<TextMeshPro>("scoreLabel" + (i + 1), fb.topScores.transform, -150 + 150 * i, -50);
 		}
 		fb.topScores.SetActive(false);
 		Make.Layer(g, Scenes.UILayer);
@@ -192,6 +192,7 @@ public static class Prefabs
 		boss.bossItemIcon = Asset("bossItemIcon");
 		Make.Draw(boss.bossItemIcon, 80, 80);
 		Make.Add<BossStartItem>(boss.bossItemIcon);
+		Make.Layer(boss.bossItemIcon, Scenes.UILayer);
 		boss.goodItemPlaceholder.transform.localPosition = new Vector3(-120, 60, -1);
 		boss.badItemPlaceholder.transform.localPosition = new Vector3(120, 60, -1);
 
@@ -281,6 +282,7 @@ public static class Prefabs
 
 		RoadBlockPopup road = Popup<RoadBlockPopup>("roadBlockPopup", "AskFriendsButtonPressed", "UnlockButtonPressed");
 		Under(road, "unlockButton", "buttonLabel", "costLabel", "coinIcon");
+		road.costLabel.text = "7";
 		road.avatars = new Avatar[3];
 		for (int i = 0; i < 3; i++)
 		{
@@ -296,6 +298,7 @@ public static class Prefabs
 	public static PowerUpButton PowerUp(PowerUpButton b)
 	{
 		b.numItemsText.transform.SetParent(b.numItemsBg.transform, false);
+		Make.Draw(b.lockObject, 1, 1);
 		b.lockObject.SetActive(false);
 		return b;
 	}
@@ -348,6 +351,10 @@ public static class Prefabs
 		d.buttonLabel.transform.SetParent(d.button.transform, false);
 		d.avatar.transform.localPosition = new Vector3(-200, 0, -1);
 		Make.Draw(d.avatar.gameObject, 80, 80);
+		d.lightBg = Host.BlankSprite("lightBg", 50000, 10000);
+		d.darkBg = Host.BlankSprite("darkBg", 50000, 10000);
+		Make.Draw(d.checkmark, 60, 60).transform.localPosition = new Vector3(170, 0, -1);
+		Make.Draw(d.loadingRing, 60, 60).transform.localPosition = new Vector3(170, 0, -1);
 		Make.Layer(g, Scenes.UILayer);
 		return g;
 	}
@@ -374,15 +381,21 @@ public static class Prefabs
 		r.spriteObjectPrefab.AddComponent<SpriteRenderer>();
 		r.itemPiecePrefab = Piece<ItemPiece>("itemPiece");
 		r.icePiecePrefab = Piece<IcePiece>("icePiece", "restrictionCircle", "secondLayer", "secondLayerBreakAnimation", "breakAnimation");
-		r.jellyPiecePrefab = Piece<JellyPiece>("jellyPiece", "splashAnimation");
-		r.motherJellyPiecePrefab = Piece<JellyPiece>("motherJellyPiece", "splashAnimation");
+		IcePiece ice = r.icePiecePrefab.GetComponent<IcePiece>();
+		ice.restrictionItemRenderer.transform.SetParent(ice.restrictionCircle.transform, false);
+		EndsWith(r.icePiecePrefab, "breakAnimation");
+		EndsWith(r.icePiecePrefab, "secondLayerBreakAnimation", false);
+		r.jellyPiecePrefab = Piece<JellyPiece>("jellyPiece", "splashAnimation", "mother");
+		r.motherJellyPiecePrefab = Piece<JellyPiece>("motherJellyPiece", "splashAnimation", "jelly");
 		r.motherJellyPiecePrefab.GetComponent<JellyPiece>().isMotherJelly = true;
+		EndsWith(r.jellyPiecePrefab, "splashAnimation");
 		r.cookiePiecePrefab = Piece<CookiePiece>("cookiePiece");
 		r.toasterPiecePrefab = Piece<ToasterPiece>("toasterPiece");
 		r.cupcakePiecePrefab = Piece<CupcakePiece>("cupcakePiece", "dustParticle", "starParticle");
 		r.pizzaPiecePrefab = Piece<Pizza>("pizzaPiece");
 		Pizza pizza = r.pizzaPiecePrefab.GetComponent<Pizza>();
 		Slices(pizza.pizzaSlices);
+		Object.DestroyImmediate(pizza.pizzaSlicesPrefab);
 		pizza.pizzaSlicesPrefab = Asset("pizzaSlices");
 		Slices(pizza.pizzaSlicesPrefab.AddComponent<PizzaSlices>());
 		r.togoPiecePrefab = Piece<ToGoPiece>("togoPiece");
@@ -394,9 +407,12 @@ public static class Prefabs
 		r.smallBottlePrefab = Piece<Bottle>("smallBottle");
 		r.packagePrefab = Piece<Package>("package", "unwrapParticles");
 		r.coverPackagePrefab = Piece<Package>("coverPackage", "unwrapParticles");
+		EndsWith(r.coverPackagePrefab, "unwrapParticles");
 		r.superItemPrefab = Piece<SuperItem>("superItem", "formingAnimation", "mainSuperItem", "readyAnimation", "blastAnimation");
 		r.superItemPlusPrefab = Piece<SuperItem>("superItemPlus", "formingAnimation", "mainSuperItem", "readyAnimation", "blastAnimation");
 		r.superItemStarPrefab = Piece<SuperItem>("superItemStar", "formingAnimation", "mainSuperItem", "readyAnimation", "blastAnimation");
+		foreach (GameObject super in new[] { r.superItemPrefab, r.superItemPlusPrefab, r.superItemStarPrefab })
+			EndsWith(super, "blastAnimation");
 		r.straightLinkPrefab = Piece<Link>("straightLink");
 		r.crossLinkPrefab = Piece<Link>("crossLink");
 		r.backMarkPrefab = Piece<ItemBack>("backMark");
@@ -408,9 +424,18 @@ public static class Prefabs
 		r.productTappingHand = Piece<PathTween>("productTappingHand");
 		r.powerUpSelectPrefab = Piece<PowerUpSelector>("powerUpSelect");
 		r.powerUpSelectSmallPrefab = Piece<PowerUpSelector>("powerUpSelectSmall");
+		// A selector draws only its background and icon, the parts it fades out when done.
+		foreach (GameObject selector in new[] { r.powerUpSelectPrefab, r.powerUpSelectSmallPrefab })
+			Object.DestroyImmediate(selector.GetComponent<SpriteRenderer>());
 		r.spongeAnimationPrefab = Effect<BoosterSpongeAnimation>("spongeAnimation");
 		r.knifeAnimationPrefab = Piece<AnimationDestroyOnComplete>("knifeAnimation");
-		r.knifeAnimationPrefab.GetComponent<AnimationDestroyOnComplete>().objectToDestroy = r.knifeAnimationPrefab;
+		AnimationDestroyOnComplete knife = r.knifeAnimationPrefab.GetComponent<AnimationDestroyOnComplete>();
+		Object.DestroyImmediate(knife.objectToDestroy);
+		knife.objectToDestroy = r.knifeAnimationPrefab;
+		// Its clip cuts for half a second, then ends in the state the script removes it in.
+		Animator knifeClip = r.knifeAnimationPrefab.GetComponent<Animator>();
+		knifeClip.clipLength = 0.5f;
+		knifeClip.endState = "Base Layer.Destroy";
 		r.collectAnimationPrefab = Effect<CollectAnimation>("collectAnimation");
 		r.tacoCollectAnimationPrefab = Effect<CollectAnimation>("tacoCollectAnimation");
 		r.productSpiralPrefab = Piece<ProductSpiral>("productSpiral");
@@ -460,6 +485,16 @@ public static class Prefabs
 		foreach (string h in hidden)
 			Make.Child(g.transform, h).SetActive(false);
 		return g;
+	}
+
+	// A clip on the child, playing half a second once the child shows; then the piece (or only the child) is removed.
+	static void EndsWith(GameObject piece, string child, bool wholePiece = true)
+	{
+		GameObject g = Make.Child(piece.transform, child);
+		Animator clip = g.AddComponent<Animator>();
+		clip.clipLength = 0.5f;
+		clip.endState = "Base Layer.Destroy";
+		g.AddComponent<AnimationDestroyOnComplete>().objectToDestroy = wholePiece ? piece : null;
 	}
 
 	// A particle effect that removes itself once its particles are gone.

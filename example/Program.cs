@@ -10,12 +10,16 @@ public static class Game
 	static bool prefabsBuilt;
 	// Where the one finger is (screen pixels from the bottom left).
 	static Vector2 finger;
+	// Set by the start argument --debug (a developer build): the debug window (GUIWindow) shows from the start.
+	public static bool Debugger;
 
-	// Usage: Example [dataDir] [commandsFile]; commands come from standard input when no file is given.
+	// Usage: Example [--debug] [dataDir] [commandsFile]; commands come from standard input when no file is given.
 	public static void Main(string[] args)
 	{
-		Boot(args.Length > 0 ? args[0] : "./data");
-		TextReader input = args.Length > 1 ? new StreamReader(args[1]) : Console.In;
+		List<string> a = new List<string>(args);
+		Debugger = a.Remove("--debug");
+		Boot(a.Count > 0 ? a[0] : "./data");
+		TextReader input = a.Count > 1 ? new StreamReader(a[1]) : Console.In;
 		string line;
 		while ((line = input.ReadLine()) != null && Execute(line))
 		{
@@ -76,13 +80,24 @@ public static class Game
 				EasyTouch.FeedUp(0, finger);
 				Host.Step();
 				break;
+			case "type":
+				// Text for the next GUI text field, taken on the next frame.
+				Host.GuiTypedText = commandLine.TrimStart().Substring(4).TrimStart(' ');
+				Host.Step();
+				break;
+			case "pause":
+				// The app goes to the background and comes back a frame later.
+				Host.Pause(true);
+				Host.Step();
+				Host.Pause(false);
+				break;
 			case "look":
 				Look();
 				break;
 			case "quit":
 				return false;
 			default:
-				Host.Log("Unknown command: " + w[0] + " (wait S, tap NAME, touch X Y, move X Y, up, look, quit)");
+				Host.Log("Unknown command: " + w[0] + " (wait S, tap NAME, touch X Y, move X Y, up, type TEXT, pause, look, quit)");
 				break;
 		}
 		return true;
@@ -100,7 +115,12 @@ public static class Game
 		GameObject g = Find(name);
 		if (g == null)
 		{
-			Host.Log("Nothing active is named " + name);
+			// Else a GUI button of that label, if one is drawn on the next frame.
+			Host.GuiTappedLabel = name;
+			Host.Step();
+			if (Host.GuiTappedLabel != null)
+				Host.Log("Nothing active is named " + name);
+			Host.GuiTappedLabel = null;
 			return;
 		}
 		finger = ScreenPoint(g);
@@ -178,9 +198,14 @@ public static class Game
 			s = "sprite " + r.sprite.name;
 		TextMeshPro t = g.GetComponent<TextMeshPro>();
 		UnityEngine.UI.Text u = g.GetComponent<UnityEngine.UI.Text>();
-		string text = t != null ? t.text : u != null ? u.text : null;
-		if (!string.IsNullOrEmpty(text))
+		TextMesh m = g.GetComponent<TextMesh>();
+		string text = t != null ? t.text : u != null ? u.text : m != null ? m.text : null;
+		if (!string.IsNullOrEmpty(text) && (t == null || t.color.a > 0))
 			s = (s == null ? "" : s + " ") + "\"" + (text.Length > 80 ? text.Substring(0, 80) + "..." : text).Replace("\n", "\\n") + "\"";
+		// A progress bar (the tug of war's): its mesh's right edge uv is the ratio shown.
+		MeshFilter bar = g.GetComponent<MeshFilter>();
+		if (bar != null && g.GetComponent<ProgressBar>() != null)
+			s = string.Format("bar {0:0.00}", bar.mesh.uv[2].x);
 		return s;
 	}
 }

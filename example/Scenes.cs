@@ -185,9 +185,17 @@ public static class Scenes
 		ui.blackLayer = Black("blackLayer", root.transform, false);
 		ui.blockLayer = Black("blockLayer", root.transform, true);
 		ui.dashboard = Dashboard(root);
+		// The UI's own audio manager (OnLevelWasLoaded starts the music of each scene).
+		ui.audioManager = ((GameObject)UnityEngine.Object.Instantiate(Prefabs.audioManager)).GetComponent<AudioManager>();
+		ui.audioManager.transform.parent = root.transform;
+		// The debug window, shown only in a developer build.
+		root.AddComponent<BaklavaDebugger>().guiWindow = root.AddComponent<GUIWindow>();
+		root.GetComponent<GUIWindow>().showGUIWindow = Game.Debugger;
 		Prefabs.Fill(ui);
 		Make.Wire(ui);
 		Make.Layer(root, UILayer);
+		root.AddComponent<SmartBeat.SmartBeatBehaviour>();
+		root.AddComponent<DownloadObbExample>();
 
 		Make.Add<MootScene>(Make.Obj("MootScene"));
 	}
@@ -315,7 +323,10 @@ public static class Scenes
 		buttons.cornerButton = MapButton(bar, "cornerButton", bar, "CornerPromotionButtonPressed");
 		buttons.playerAvatar = Make.Obj("playerAvatar", bar.transform);
 		Make.Draw(buttons.playerAvatar, 0.8f, 0.8f);
-		Make.Add<Avatar>(buttons.playerAvatar);
+		// Its name label in world units, under the picture.
+		TextMeshPro label = Make.Add<Avatar>(buttons.playerAvatar).displayNameLabel;
+		label.fontSize = 0.3f;
+		label.transform.localPosition = new Vector3(0, -0.55f, 0);
 		Make.Wire(buttons);
 	}
 
@@ -362,6 +373,9 @@ public static class Scenes
 		skeleton.board = board;
 		Make.Wire(board);
 		Make.Wire(input);
+		// The chain's product counter: shown while a chain is drawn, bounced by its animator.
+		input.productCounter.gameObject.AddComponent<Animator>();
+		input.productCounter.gameObject.SetActive(false);
 		Make.Wire(skeleton);
 		gc.board = board;
 
@@ -396,6 +410,12 @@ public static class Scenes
 		p.moveCounter = Make.Obj("moveCounter", g.transform, -2.4f, 0);
 		Make.Draw(p.moveCounter, 1.2f, 1.2f);
 		p.moveCounterScript = Make.Add<MoveCounter>(p.moveCounter);
+		// The last-five-moves warning shows only while it plays.
+		foreach (GameObject w in new[] { p.moveCounterScript.lastMovesGlow, p.moveCounterScript.lastMovesBg })
+		{
+			Make.Draw(w, 1.2f, 1.2f);
+			w.SetActive(false);
+		}
 		p.movesLeft = Make.Add<TextMeshPro>("movesLeft", p.moveCounter.transform);
 		p.starBar = Make.Add<StarBar>("starBar", g.transform, 0, -0.8f);
 		p.starBar.starPercentages = new float[] { 0.33f, 0.66f, 0.9f };
@@ -404,6 +424,9 @@ public static class Scenes
 		for (int i = 0; i < 3; i++)
 		{
 			p.starBar.masks[i] = Make.Obj("mask" + (i + 1), p.starBar.transform, -1 + i, 0).transform;
+			// A segment of the bar, shown once the score reaches it.
+			Make.Draw(p.starBar.masks[i].gameObject, 0.3f, 0.2f);
+			p.starBar.masks[i].gameObject.SetActive(false);
 			p.starBar.stars[i] = Make.Add<Animator>("star" + (i + 1), p.starBar.transform, -0.5f + i, 0.3f);
 		}
 		p.orderPlaceholders = new GameObject[3];
@@ -417,6 +440,9 @@ public static class Scenes
 		p.orderPlaceholders[0].AddComponent<Animator>();
 		CustomerOrder order = Make.Add<CustomerOrder>(p.orderPlaceholders[0]);
 		order.textBox.AddComponent<TextMeshPro>();
+		// The tick shows with its animation when the order is done.
+		order.yesIcon.transform.SetParent(order.yesAnimation.transform, false);
+		order.yesAnimation.SetActive(false);
 		Make.Draw(order.orderSpriteObject, 0.8f, 0.8f);
 		Make.Draw(p.nextPlaceholders[0], 0.5f, 0.5f);
 		UpcomingOrder next = Make.Add<UpcomingOrder>(p.nextPlaceholders[0]);
@@ -429,6 +455,9 @@ public static class Scenes
 		TugTopPanel tug = p as TugTopPanel;
 		if (tug != null)
 		{
+			// Only the orders panel shows orders.
+			p.orderPlaceholders[0].SetActive(false);
+			p.nextPlaceholders[0].SetActive(false);
 			MeshFilter bar = tug.bar.AddComponent<MeshFilter>();
 			bar.mesh.vertices = new[] { new Vector3(-2, -0.2f, 0), new Vector3(-2, 0.2f, 0), new Vector3(2, 0.2f, 0), new Vector3(2, -0.2f, 0) };
 			bar.mesh.uv = new[] { new Vector2(0, 0), new Vector2(0, 1), new Vector2(1, 1), new Vector2(1, 0) };
@@ -465,6 +494,13 @@ public static class Scenes
 		PowerUpConfirm confirm = Make.Add<PowerUpConfirm>(panel.confirmPanel);
 		Make.Btn(confirm.okButton, panel.confirmPanel, "UserConfirmed", 1, 0.6f).transform.localPosition = new Vector3(1.2f, 0, 0);
 		Make.Btn(Make.Obj("cancelButton", panel.confirmPanel.transform, -1.2f, 0), panel.confirmPanel, "UserCancelled", 1, 0.6f);
+		// The spatula's two slots, each a piece or a question mark, show and hide together.
+		Component[] slots = { confirm.subItem1, Make.Draw(confirm.questionMark1, 0.4f, 0.4f), confirm.subItem2, Make.Draw(confirm.questionMark2, 0.4f, 0.4f) };
+		for (int i = 0; i < 4; i++)
+		{
+			slots[i].transform.SetParent(confirm.twoItems.transform, false);
+			slots[i].transform.localPosition = new Vector3(i < 2 ? -0.3f : 0.3f, 0.45f, 0);
+		}
 		panel.confirmPanel.SetActive(false);
 		Make.Wire(panel);
 		return panel;

@@ -20,7 +20,7 @@ public class DownloadManager : MonoBehaviour
 		string path = Path.Combine(folder, imageName + ".png");
 		if (File.Exists(path))
 		{
-			completed(SpriteFromPng(File.ReadAllBytes(path)), imageName);
+			completed(SpriteFromPng(File.ReadAllBytes(path), imageName), imageName);
 		}
 		else if (url.StartsWith("http://") || url.StartsWith("https://"))
 		{
@@ -51,13 +51,15 @@ public class DownloadManager : MonoBehaviour
 		}
 		Directory.CreateDirectory(folder);
 		File.WriteAllBytes(path, task.Result);
-		completed(SpriteFromPng(task.Result), imageName);
+		completed(SpriteFromPng(task.Result, imageName), imageName);
 	}
 
-	private Sprite SpriteFromPng(byte[] png)
+	private Sprite SpriteFromPng(byte[] png, string imageName)
 	{
 		Texture2D texture = new Texture2D(2, 2);
 		texture.LoadImage(png);
-		return Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0.5f, 0.5f));
+		Sprite sprite = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0.5f, 0.5f));
+		sprite.name = imageName;
+		return sprite;
 	}
 }

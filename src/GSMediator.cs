@@ -157,11 +157,11 @@ public class GSMediator
 
 	/// <summary>
 	/// The request dictionary: "@class", "eventKey", then the attributes given as name, value pairs.
-	/// Null values are left out.
+	/// Null values are left out. The event and its attributes are logged.
 	/// </summary>
 	private Dictionary<string, object> EventData(string eventKey, object[] attributes)
 	{
-		Debug.Log("GSMediator: " + eventKey);
+		string shown = "GSMediator: " + eventKey;
 		Dictionary<string, object> data = new Dictionary<string, object>();
 		data["@class"] = ".LogEventRequest";
 		data["eventKey"] = eventKey;
@@ -170,8 +170,10 @@ public class GSMediator
 			if (attributes[i + 1] != null)
 			{
 				data[(string)attributes[i]] = attributes[i + 1];
+				shown += " " + attributes[i] + "=" + attributes[i + 1];
 			}
 		}
+		Debug.Log(shown);
 		return data;
 	}
 }

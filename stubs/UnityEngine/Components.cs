@@ -156,7 +156,8 @@ namespace UnityEngine
 		public void Play() { isPlaying = true; }
 		public void Stop() { isPlaying = false; }
 		public void Pause() { isPlaying = false; }
-		public void PlayOneShot(AudioClip clip) { }
+		// A one-shot sound is only logged, as look lists the playing ones.
+		public void PlayOneShot(AudioClip clip) { Host.Log("  sound once " + clip.name); }
 	}
 
 	public class Animator : Behaviour
@@ -172,14 +173,25 @@ namespace UnityEngine
 		public void SetInteger(string name, int value) { parameters[name] = value; }
 		public bool GetBool(string name) { object v; return parameters.TryGetValue(name, out v) && (bool)v; }
 
-		// No controller runs, so every layer stays in its "Default" state.
-		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) { return new AnimatorStateInfo(); }
+		// No controller runs: every layer stays in its "Default" state, unless the host gives the clip a length and
+		// the state it ends in (counted from the first look at the state).
+		public float clipLength;
+		public string endState;
+		float started = -1;
+
+		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
+		{
+			if (started < 0)
+				started = Time.time;
+			return new AnimatorStateInfo { name = endState != null && Time.time - started >= clipLength ? endState : null };
+		}
 	}
 
 	public struct AnimatorStateInfo
 	{
-		public bool IsName(string name) { return name == "Default" || name == "Base Layer.Default"; }
-		public int nameHash { get { return Animator.StringToHash("Base Layer.Default"); } }
+		internal string name;
+		public bool IsName(string n) { return name == null ? n == "Default" || n == "Base Layer.Default" : n == name; }
+		public int nameHash { get { return Animator.StringToHash(name ?? "Base Layer.Default"); } }
 	}
 
 	public class AnimationState

@@ -50,9 +50,10 @@ namespace UnityEngine
 		{
 			if (Host.GuiTypedText == null)
 				return text;
-			text = Host.GuiTypedText;
-			Host.GuiTypedText = null;
-			return text;
+			// A tab moves on: what follows it goes to the next field, as Tab does in Unity.
+			string[] typed = Host.GuiTypedText.Split(new[] { '\t' }, 2);
+			Host.GuiTypedText = typed.Length > 1 ? typed[1] : null;
+			return typed[0];
 		}
 	}
 

@@ -18,7 +18,7 @@ namespace UnityEngine
 		public static Action<string> Logger;
 		// Exceptions game code threw into the engine (logged as Debug.LogException does).
 		public static int ExceptionCount;
-		// GUI hooks: the next TextField returns GuiTypedText; a Button labelled GuiTappedLabel returns true once.
+		// GUI hooks: the next TextField returns GuiTypedText (up to a tab, the rest goes to the field after); a Button labelled GuiTappedLabel returns true once.
 		public static string GuiTypedText;
 		public static string GuiTappedLabel;
 
