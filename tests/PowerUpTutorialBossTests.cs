@@ -235,20 +235,20 @@ public class PowerUpTutorialBossTests
 		using (TestGame g = Tutorial())
 		{
 			Assert.Equal(0, GameController.shared.levelData.levelIndex);
-			Assert.StartsWith("Welcome", Text("labelLocalizer"));
+			Assert.StartsWith("フードトラックへようこそ", Text("labelLocalizer"));
 			g.Do("tap okButton", "wait 2");
-			Assert.StartsWith("Drag across", Text("tutorialText"));
+			Assert.StartsWith("同じおやつを3つなぞって", Text("tutorialText"));
 			Draw(g, forced);
 			Assert.Equal(3, GameController.shared.levelStats.itemsCollected[0]);
-			Assert.StartsWith("Now chain", Text("tutorialText"));
+			Assert.StartsWith("今度は同じおやつを", Text("tutorialText"));
 			Draw(g, Chain(p => true));
-			Assert.StartsWith("Tap the glove", Text("tutorialText"));
+			Assert.StartsWith("グローブをタップして", Text("tutorialText"));
 			g.Do("tap powerUp1", "wait 2");
-			Assert.StartsWith("Tap the snack", Text("tutorialText"));
+			Assert.StartsWith("取りたいおやつを", Text("tutorialText"));
 			g.Do("touch " + At(3, 3), "up", "wait 2");
-			Assert.StartsWith("Press OK", Text("tutorialText"));
+			Assert.StartsWith("OKを押して", Text("tutorialText"));
 			g.Do("tap okButton", "wait 3");
-			Assert.StartsWith("Well done", Text("labelLocalizer"));
+			Assert.StartsWith("よくできました", Text("labelLocalizer"));
 			Assert.Equal(2, User.AmountLeftForPowerUp(PowerUpType.Glove));
 			g.Do("tap okButton", "wait 4");
 			Assert.NotNull(Game.Find("nextButton"));
@@ -275,13 +275,13 @@ public class PowerUpTutorialBossTests
 			// The free move: a two-piece chain is no move.
 			SquareIndex[] chain = Chain(p => true);
 			Draw(g, chain[0], chain[1]);
-			Assert.StartsWith("Now chain", Text("tutorialText"));
+			Assert.StartsWith("今度は同じおやつを", Text("tutorialText"));
 			Draw(g, chain);
 			// The power-up step: only the glove; then only its square, and no cancel.
 			g.Do("tap powerUp2", "wait 1");
 			Assert.Null(Game.Find("confirmPanel"));
 			g.Do("tap powerUp1", "wait 2", "touch " + At(3, 4), "up", "tap okButton", "wait 1");
-			Assert.StartsWith("Tap the snack", Text("tutorialText"));
+			Assert.StartsWith("取りたいおやつを", Text("tutorialText"));
 			g.Do("touch " + At(3, 3), "up", "wait 2", "tap cancelButton", "wait 1");
 			Assert.NotNull(Game.Find("confirmPanel"));
 			Assert.Equal(3, User.AmountLeftForPowerUp(PowerUpType.Glove));
