@@ -136,7 +136,6 @@ namespace Facebook
 	public enum HttpMethod
 	{
 		GET,
-		POST,
 		DELETE
 	}
 }

@@ -69,18 +69,6 @@ namespace GameSparks.Api.Requests
 			request.AddString(key, value);
 			return this;
 		}
-
-		public LogEventRequest SetEventAttribute(string key, long value)
-		{
-			request.AddNumber(key, value);
-			return this;
-		}
-
-		public LogEventRequest SetEventAttribute(string key, GSData value)
-		{
-			request.AddObject(key, value);
-			return this;
-		}
 	}
 
 	public class DeviceAuthenticationRequest : GSTypedRequest<DeviceAuthenticationRequest, AuthenticationResponse>

@@ -42,7 +42,6 @@ namespace UnityEngine
 	{
 		internal Sprite() { }
 
-		public Texture2D texture { get; internal set; }
 		public Rect rect { get; internal set; }
 		public Vector2 pivot { get; internal set; }	// in pixels
 		public float pixelsPerUnit { get; internal set; } = 100;
@@ -58,7 +57,7 @@ namespace UnityEngine
 
 		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100)
 		{
-			return new Sprite { name = texture.name, texture = texture, rect = rect, pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height), pixelsPerUnit = pixelsPerUnit };
+			return new Sprite { name = texture.name, rect = rect, pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height), pixelsPerUnit = pixelsPerUnit };
 		}
 	}
 
@@ -86,7 +85,6 @@ namespace UnityEngine
 
 	public class AsyncOperation : YieldInstruction
 	{
-		public bool isDone { get { return true; } }
 	}
 
 	// Loads at once; a coroutine yielding it resumes next frame.

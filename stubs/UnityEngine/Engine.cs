@@ -22,7 +22,6 @@ namespace UnityEngine
 	public static class Application
 	{
 		public static int loadedLevel = -1;
-		public static string loadedLevelName;
 		public static int targetFrameRate = -1;
 
 		// The editor: src takes neither its Android nor its iPhone path.
@@ -94,8 +93,6 @@ namespace UnityEngine
 		public static int GetInt(string key) { return GetInt(key, 0); }
 		public static int GetInt(string key, int defaultValue) { object v; return Prefs.TryGetValue(key, out v) && v is int ? (int)v : defaultValue; }
 		public static void SetString(string key, string value) { Set(key, value); }
-		public static string GetString(string key) { return GetString(key, ""); }
-		public static string GetString(string key, string defaultValue) { object v; return Prefs.TryGetValue(key, out v) && v is string ? (string)v : defaultValue; }
 
 		public static void Save()
 		{

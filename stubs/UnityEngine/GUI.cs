@@ -3,7 +3,7 @@ namespace UnityEngine
 {
 	public enum TextAnchor
 	{
-		UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight
+		MiddleCenter
 	}
 
 	public class GUIStyleState

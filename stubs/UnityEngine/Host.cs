@@ -99,7 +99,6 @@ namespace UnityEngine
 				if (g.tr.par == null && !g.keep)
 					DestroyNow(g);
 			Application.loadedLevel = index;
-			Application.loadedLevelName = scene.Key;
 			suspend++;
 			try
 			{
@@ -202,7 +201,6 @@ namespace UnityEngine
 			clock = unscaledClock = 0;
 			busy = false;
 			pendingLevel = Application.loadedLevel = -1;
-			Application.loadedLevelName = null;
 			Time.time = Time.deltaTime = Time.unscaledTime = 0;
 			Time.timeScale = 1;
 			PlayerPrefs.prefs = null;

@@ -17,11 +17,7 @@ namespace UnityEngine
 		public float magnitude { get { return (float)Math.Sqrt(x * x + y * y); } }
 		public float sqrMagnitude { get { return x * x + y * y; } }
 
-		public static Vector2 operator +(Vector2 a, Vector2 b) { return new Vector2(a.x + b.x, a.y + b.y); }
 		public static Vector2 operator -(Vector2 a, Vector2 b) { return new Vector2(a.x - b.x, a.y - b.y); }
-		public static Vector2 operator -(Vector2 a) { return new Vector2(-a.x, -a.y); }
-		public static Vector2 operator *(Vector2 a, float d) { return new Vector2(a.x * d, a.y * d); }
-		public static Vector2 operator *(float d, Vector2 a) { return new Vector2(a.x * d, a.y * d); }
 		public static Vector2 operator /(Vector2 a, float d) { return new Vector2(a.x / d, a.y / d); }
 		public static bool operator ==(Vector2 a, Vector2 b) { return (a - b).sqrMagnitude < 1e-10f; }
 		public static bool operator !=(Vector2 a, Vector2 b) { return !(a == b); }
@@ -207,8 +203,6 @@ namespace UnityEngine
 		}
 
 		public static implicit operator Color(Color32 c) { return new Color(c.r / 255f, c.g / 255f, c.b / 255f, c.a / 255f); }
-		public static implicit operator Color32(Color c) { return new Color32(B(c.r), B(c.g), B(c.b), B(c.a)); }
-		static byte B(float f) { return (byte)Math.Round(Mathf.Clamp(f, 0f, 1f) * 255); }
 	}
 
 	public struct Rect
@@ -222,13 +216,6 @@ namespace UnityEngine
 			this.width = width;
 			this.height = height;
 		}
-
-		public Vector2 size { get { return new Vector2(width, height); } }
-
-		public bool Contains(Vector2 p)
-		{
-			return p.x >= x && p.x < x + width && p.y >= y && p.y < y + height;
-		}
 	}
 
 	public struct Bounds
@@ -239,16 +226,6 @@ namespace UnityEngine
 		{
 			this.center = center;
 			this.size = size;
-		}
-
-		public Vector3 extents { get { return size / 2; } }
-		public Vector3 min { get { return center - extents; } }
-		public Vector3 max { get { return center + extents; } }
-
-		public bool Contains(Vector3 p)
-		{
-			Vector3 a = min, b = max;
-			return p.x >= a.x && p.x <= b.x && p.y >= a.y && p.y <= b.y && p.z >= a.z && p.z <= b.z;
 		}
 	}
 
@@ -261,15 +238,13 @@ namespace UnityEngine
 		public static float Abs(float f) { return Math.Abs(f); }
 		public static int Abs(int i) { return Math.Abs(i); }
 		public static float Clamp(float v, float min, float max) { return v < min ? min : v > max ? max : v; }
-		public static int Clamp(int v, int min, int max) { return v < min ? min : v > max ? max : v; }
 	}
 
 	public static class Random
 	{
 		internal static System.Random rng = new System.Random();
 
-		// Max exclusive for ints, inclusive for floats, as Unity's.
+		// Max exclusive, as Unity's.
 		public static int Range(int min, int max) { return max <= min ? min : rng.Next(min, max); }
-		public static float Range(float min, float max) { return min + (float)rng.NextDouble() * (max - min); }
 	}
 }

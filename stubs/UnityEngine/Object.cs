@@ -26,7 +26,6 @@ namespace UnityEngine
 		public override string ToString() { return name + " (" + GetType().FullName + ")"; }
 
 		public static Object Instantiate(Object original) { return Clone(original, false, default(Vector3), default(Quaternion)); }
-		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) { return Clone(original, true, position, rotation); }
 
 		static Object Clone(Object original, bool placed, Vector3 position, Quaternion rotation)
 		{
@@ -201,8 +200,6 @@ namespace UnityEngine
 				Host.SyncTree(this);
 		}
 
-		public bool CompareTag(string t) { return tag == t; }
-
 		public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
 
 		public Component AddComponent(Type type)
@@ -281,10 +278,6 @@ namespace UnityEngine
 			return default(T);
 		}
 
-		public void SendMessage(string methodName) { SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }
-		public void SendMessage(string methodName, object value) { SendMessage(methodName, value, SendMessageOptions.RequireReceiver); }
-		public void SendMessage(string methodName, SendMessageOptions options) { SendMessage(methodName, null, options); }
-
 		public void SendMessage(string methodName, object value, SendMessageOptions options)
 		{
 			if (!Send(methodName, value) && options == SendMessageOptions.RequireReceiver)
@@ -336,21 +329,13 @@ namespace UnityEngine
 		public Transform transform { get { return go.tr; } }
 		public Renderer renderer { get { return go.renderer; } }
 		public Camera camera { get { return go.camera; } }
-		public string tag { get { return go.tag; } set { go.tag = value; } }
 		public override string name { get { return go.name; } set { go.name = value; } }
 
-		public bool CompareTag(string t) { return go.tag == t; }
 		public T GetComponent<T>() { return go.GetComponent<T>(); }
-		public Component GetComponent(Type type) { return go.GetComponent(type); }
 		public T GetComponentInChildren<T>() { return go.GetComponentInChildren<T>(); }
 		public T[] GetComponentsInChildren<T>() { return go.GetComponentsInChildren<T>(false); }
 		public T[] GetComponentsInChildren<T>(bool includeInactive) { return go.GetComponentsInChildren<T>(includeInactive); }
 		public T GetComponentInParent<T>() { return go.GetComponentInParent<T>(); }
-		public void SendMessage(string methodName) { go.SendMessage(methodName); }
-		public void SendMessage(string methodName, object value) { go.SendMessage(methodName, value); }
-		public void SendMessage(string methodName, object value, SendMessageOptions options) { go.SendMessage(methodName, value, options); }
-		public void SendMessageUpwards(string methodName, object value, SendMessageOptions options) { go.SendMessageUpwards(methodName, value, options); }
-		public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options) { go.BroadcastMessage(methodName, parameter, options); }
 	}
 
 	public class Transform : Component, IEnumerable
@@ -376,12 +361,10 @@ namespace UnityEngine
 			set { localRotation = par == null ? value : Quaternion.Inverse(par.rotation) * value; }
 		}
 
-		public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
 		public Vector3 localEulerAngles { get { return localRotation.eulerAngles; } set { localRotation = Quaternion.Euler(value); } }
 		public Vector3 lossyScale { get { return par == null ? localScale : Vector3.Scale(par.lossyScale, localScale); } }
 		public Transform root { get { return par == null ? this : par.root; } }
 		public int childCount { get { return kids.Count; } }
-		public Transform GetChild(int index) { return kids[index]; }
 		public IEnumerator GetEnumerator() { return kids.ToArray().GetEnumerator(); }
 
 		public Transform parent
@@ -389,8 +372,6 @@ namespace UnityEngine
 			get { return par; }
 			set { SetParent(value, true); }
 		}
-
-		public void SetParent(Transform p) { SetParent(p, true); }
 
 		public void SetParent(Transform p, bool worldPositionStays)
 		{
@@ -432,25 +413,6 @@ namespace UnityEngine
 
 		public void Rotate(Vector3 eulerAngles) { localRotation = localRotation * Quaternion.Euler(eulerAngles); }
 		public void Rotate(float x, float y, float z) { Rotate(new Vector3(x, y, z)); }
-
-		public Transform Find(string name)
-		{
-			Transform t = this;
-			foreach (string part in name.Split('/'))
-			{
-				Transform next = null;
-				foreach (Transform k in t.kids)
-					if (k.go.name == part)
-					{
-						next = k;
-						break;
-					}
-				if (next == null)
-					return null;
-				t = next;
-			}
-			return t;
-		}
 	}
 
 	public class Behaviour : Component
@@ -479,9 +441,7 @@ namespace UnityEngine
 			Host.invokes.Add(new Host.Invocation { owner = this, method = methodName, due = Time.time + time, rate = repeatRate });
 		}
 
-		public void CancelInvoke() { Host.invokes.RemoveAll(i => i.owner == this); }
 		public void CancelInvoke(string methodName) { Host.invokes.RemoveAll(i => i.owner == this && i.method == methodName); }
-		public bool IsInvoking(string methodName) { return Host.invokes.Exists(i => i.owner == this && i.method == methodName); }
 
 		public Coroutine StartCoroutine(IEnumerator routine)
 		{
@@ -490,16 +450,12 @@ namespace UnityEngine
 				Debug.LogError("Coroutine couldn't be started because the the game object '" + name + "' is inactive!");
 				return null;
 			}
-			Coroutine co = new Coroutine { owner = this, root = routine };
+			Coroutine co = new Coroutine { owner = this };
 			co.stack.Push(routine);
 			Host.routines.Add(co);
 			Host.Advance(co);
 			return co;
 		}
-
-		public void StopCoroutine(IEnumerator routine) { Host.Stop(co => co.root == routine); }
-		public void StopCoroutine(Coroutine routine) { Host.Stop(co => co == routine); }
-		public void StopAllCoroutines() { Host.Stop(co => co.owner == this); }
 	}
 
 	public class YieldInstruction
@@ -509,7 +465,6 @@ namespace UnityEngine
 	public sealed class Coroutine : YieldInstruction
 	{
 		internal MonoBehaviour owner;
-		internal IEnumerator root;
 		internal Stack<IEnumerator> stack = new Stack<IEnumerator>();
 		internal object wait;
 		internal float until;
