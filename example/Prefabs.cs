@@ -90,7 +90,6 @@ public static class Prefabs
 	static void Common<T>(string name, float h) where T : PopupCommon
 	{
 		GameObject g = Asset(name);
-		g.layer = Scenes.UILayer;
 		T c = Make.Add<T>(g);
 		Make.Btn(c.closeButton.gameObject, g, "DefaultCloseButtonPressed", 60, 60).transform.localPosition = new Vector3(240, h / 2 - 40, -1);
 		c.popupTitle.transform.localPosition = new Vector3(0, h / 2 + 10, -1);
@@ -118,7 +117,6 @@ public static class Prefabs
 			fb.scoreLabels[i] = Make.Add<TextMeshPro>("scoreLabel" + (i + 1), fb.topScores.transform, -150 + 150 * i, -50);
 		}
 		fb.topScores.SetActive(false);
-		Make.Layer(g, Scenes.UILayer);
 		popups[name] = g;
 	}
 
@@ -468,8 +466,7 @@ public static class Prefabs
 		}
 	}
 
-	// A board piece or effect: its sprite, animator and path tween (off until the code starts it) on the root, a sprite
-	// on each object it holds; the named ones (animations the code shows later) start hidden.
+	// A board piece or effect: sprite, animator and idle path tween on the root, a sprite on each child; hidden ones start off.
 	static GameObject Piece<T>(string name, params string[] hidden) where T : Component
 	{
 		GameObject g = Asset(name);

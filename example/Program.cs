@@ -1,4 +1,4 @@
-// The console host: plays Unity's part for the game (screen, data folder, frames, scenes, prefabs, touches).
+// The console host: plays Unity's part for the game (data folder, frames, scenes, prefabs, touches).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -7,10 +7,9 @@ using UnityEngine;
 
 public static class Game
 {
-	static bool prefabsBuilt;
 	// Where the one finger is (screen pixels from the bottom left).
 	static Vector2 finger;
-	// Set by the start argument --debug (a developer build): the debug window (GUIWindow) shows from the start.
+	// --debug (a developer build): the debug window shows from the start.
 	public static bool Debugger;
 
 	// Usage: Example [--debug] [dataDir] [commandsFile]; commands come from standard input when no file is given.
@@ -27,27 +26,15 @@ public static class Game
 		Host.Quit();
 	}
 
-	// Everything Unity sets up before the first scene: screen, data folder, Resources, frame step, scenes and prefabs.
-	public static void Setup(string dataDir)
+	// What Unity sets up (data folder, Resources, prefabs once, scenes), then the first scene (the splash).
+	public static void Boot(string dataDir)
 	{
 		Directory.CreateDirectory(dataDir);
 		Host.DataPath = dataDir;
 		Host.ResourcesPath = Path.Combine(AppContext.BaseDirectory, "Resources");
-		Host.FrameStep = 1 / 30f;
-		Screen.width = 640;
-		Screen.height = 1136;
-		if (!prefabsBuilt)
-		{
+		if (Prefabs.audioManager == null)
 			Prefabs.Build();
-			prefabsBuilt = true;
-		}
 		Scenes.Register();
-	}
-
-	// Setup, then the first scene (the splash).
-	public static void Boot(string dataDir)
-	{
-		Setup(dataDir);
 		Host.Start(0);
 	}
 
@@ -147,18 +134,13 @@ public static class Game
 		return p == null ? g.name : p.name + "/" + g.name;
 	}
 
-	// UI objects (layer 5) are seen by the UI camera, the rest by the scene's main camera.
-	public static Camera CameraFor(GameObject g)
-	{
-		GameObject ui = GameObject.FindGameObjectWithTag("UICamera");
-		return g.layer == Scenes.UILayer && ui != null ? ui.GetComponent<Camera>() : Camera.main;
-	}
-
 	public static Vector2 ScreenPoint(GameObject g)
 	{
 		BoxCollider2D box = g.GetComponent<BoxCollider2D>();
 		Vector3 world = box != null ? box.bounds.center : g.transform.position;
-		Camera cam = CameraFor(g);
+		// UI objects (layer 5) are seen by the UI camera, the rest by the scene's main camera.
+		GameObject ui = GameObject.FindGameObjectWithTag("UICamera");
+		Camera cam = g.layer == Scenes.UILayer && ui != null ? ui.GetComponent<Camera>() : Camera.main;
 		return cam == null ? Vector2.zero : (Vector2)cam.WorldToScreenPoint(world);
 	}
 

@@ -123,15 +123,6 @@ public static class Make
 		return Obj(name, root);
 	}
 
-	// n objects name1..nameN under parent, each with T, in a row from x0 by dx.
-	public static T[] Row<T>(Transform parent, string name, int n, float x0, float dx, float y) where T : Component
-	{
-		T[] all = new T[n];
-		for (int i = 0; i < n; i++)
-			all[i] = Add<T>(name + (i + 1), parent, x0 + dx * i, y);
-		return all;
-	}
-
 	public static GameObject[] Objs(Transform parent, string name, int n, float x0, float dx, float y)
 	{
 		GameObject[] all = new GameObject[n];
@@ -171,12 +162,10 @@ public static class Scenes
 	public static void Splash()
 	{
 		GameObject uiParent = Make.Obj("UIParent");
-		uiParent.layer = UILayer;
 		uiParent.AddComponent<UIParent>();
 		Make.Camera("Main Camera", null, "MainCamera", WorldSize);
 
 		GameObject root = Make.Obj("UIController");
-		root.layer = UILayer;
 		Camera uiCamera = Make.Camera("UICamera", root.transform, "UICamera", Screen.height / 2f);
 		uiCamera.gameObject.AddComponent<PixelPerfectCamera>();
 		UIController ui = root.AddComponent<UIController>();
@@ -197,7 +186,7 @@ public static class Scenes
 		root.AddComponent<SmartBeat.SmartBeatBehaviour>();
 		root.AddComponent<DownloadObbExample>();
 
-		Make.Add<MootScene>(Make.Obj("MootScene"));
+		Make.Add<MootScene>("MootScene", null);
 	}
 
 	// A full-screen dimming layer, hidden until the code shows it.

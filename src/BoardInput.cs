@@ -12,10 +12,9 @@ using Baklava;
 public class BoardInput : MonoBehaviour
 {
 	/// <summary>
-	/// Board copies its threshold here in Awake. Board itself adds the super item when it collects
-	/// a user chain this long.
+	/// Board copies its threshold here; Board itself adds the super item, so nothing reads it.
 	/// </summary>
-	public int MIN_SUPER_CHAIN = Constants.MIN_SUPER_CHAIN;
+	public int MIN_SUPER_CHAIN;
 	public ProductCounter productCounter;
 
 	/// <summary>
@@ -78,17 +77,10 @@ public class BoardInput : MonoBehaviour
 		EventManager.OnNextMoveWillBegin += OnNextMoveWillBegin;
 	}
 
+	/// <summary>
+	/// Also runs when the object is destroyed.
+	/// </summary>
 	void OnDisable()
-	{
-		Unsubscribe();
-	}
-
-	void OnDestroy()
-	{
-		Unsubscribe();
-	}
-
-	void Unsubscribe()
 	{
 		EasyTouch.On_TouchStart -= On_TouchStart;
 		EasyTouch.On_TouchDown -= On_TouchDown;
