@@ -16,7 +16,7 @@ public static class Game
 	public static void Main(string[] args)
 	{
 		List<string> a = new List<string>(args);
-		Debugger = a.Remove("--debug");
+		Host.DebugBuild = Debugger = a.Remove("--debug");
 		Boot(a.Count > 0 ? a[0] : "./data");
 		TextReader input = a.Count > 1 ? new StreamReader(a[1]) : Console.In;
 		string line;

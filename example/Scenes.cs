@@ -184,7 +184,6 @@ public static class Scenes
 		Make.Wire(ui);
 		Make.Layer(root, UILayer);
 		root.AddComponent<SmartBeat.SmartBeatBehaviour>();
-		root.AddComponent<DownloadObbExample>();
 
 		Make.Add<MootScene>("MootScene", null);
 	}
@@ -289,7 +288,8 @@ public static class Scenes
 			levelMap.roadBlocks[i] = b.AddComponent<MapRoadBlock>();
 			Make.Btn(b, g, "RoadBlockButtonPressed", 1, 0.5f);
 		}
-		levelMap.finalRoadBlock = Make.Obj("finalRoadBlock", map.roadBlocks, 0, 1 + LevelMap.numNodes);
+		// Beside the second last node: at full scroll it shows just under the top bar.
+		levelMap.finalRoadBlock = Make.Obj("finalRoadBlock", map.roadBlocks, 0, LevelMap.numNodes - 1);
 		Make.Btn(levelMap.finalRoadBlock, g, "FinalRoadBlockButtonPressed", 1, 0.5f);
 		Make.Wire(levelMap);
 		Make.Wire(map);

@@ -164,7 +164,7 @@ public class BoardInput : MonoBehaviour
 			return;
 		}
 		Piece piece = board.PieceAtIndex(index);
-		if (piece == null || !piece.isCollectable || (forcedSequence != null && (forcedSequence.Length == 0 || index != forcedSequence[0])))
+		if (piece == null || !piece.isCollectable || forcedPowerUpType != PowerUpType.None || (forcedSequence != null && (forcedSequence.Length == 0 || index != forcedSequence[0])))
 		{
 			return;
 		}

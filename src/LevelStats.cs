@@ -38,7 +38,6 @@ public class LevelStats
 	/// </summary>
 	public int tortillaChipsCollected;
 	public int doubleTortillaChipsCollected;
-	public int pizzaSlicesCollected;
 	public int ordersCompleted;
 
 	/// <summary>
@@ -116,11 +115,6 @@ public class LevelStats
 	public void RecordOrderCompleted(BaklavaGoal goal)
 	{
 		ordersCompleted++;
-	}
-
-	public void RecordPizzaSliceCollected(PizzaSlice slice)
-	{
-		pizzaSlicesCollected++;
 	}
 
 	public void RecordCoffeeTomatoSpatulaSwap()

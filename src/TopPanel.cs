@@ -159,8 +159,6 @@ abstract public class TopPanel : MonoBehaviour {
     var response = new CollectionResponse();
     response.collected = false;
 
-    levelStats.RecordPizzaSliceCollected(aSlice);
-
     return response;
   }
 

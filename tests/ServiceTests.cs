@@ -328,7 +328,7 @@ public class ServiceTests
 		}
 		// The next run reads the handshake's SmartBeat switch kept from this one.
 		using (TestGame g = new TestGame(dir))
-			Assert.Contains("SmartBeat.init(YOUR_SMARTBEAT_DEBUG_APP_ID, True)", g.Log);
+			Assert.Contains("SmartBeat.init(YOUR_SMARTBEAT_RELEASE_APP_ID, True)", g.Log);
 	}
 
 	[Fact]

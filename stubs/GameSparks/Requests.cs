@@ -1,4 +1,4 @@
-// Stand-in for the GameSparks SDK requests (GameSparks.Core.GSTypedRequest, GameSparks.Api.Requests): each is a JSON object handed to the local GS stand-in.
+// Stand-in for the GameSparks SDK requests (GameSparks.Api.Requests, on a shared base, ServerRequest): each is a JSON object handed to the local GS stand-in.
 using System;
 using GameSparks.Api.Responses;
 using GameSparks.Core;
@@ -6,12 +6,12 @@ using GameSparks.Core;
 namespace GameSparks.Core
 {
 	// request holds the JSON sent, "@class" first; subclasses may fill it directly.
-	public class GSTypedRequest<TRequest, TResponse> where TRequest : GSTypedRequest<TRequest, TResponse> where TResponse : GSTypedResponse
+	public class ServerRequest<TRequest, TResponse> where TRequest : ServerRequest<TRequest, TResponse> where TResponse : GSTypedResponse
 	{
 		protected GSRequestData request;
 		private bool durable;
 
-		protected GSTypedRequest(string requestType)
+		protected ServerRequest(string requestType)
 		{
 			request = new GSRequestData().AddString("@class", requestType);
 		}
@@ -52,7 +52,7 @@ namespace GameSparks.Core
 
 namespace GameSparks.Api.Requests
 {
-	public class LogEventRequest : GSTypedRequest<LogEventRequest, LogEventResponse>
+	public class LogEventRequest : ServerRequest<LogEventRequest, LogEventResponse>
 	{
 		public LogEventRequest() : base(".LogEventRequest")
 		{
@@ -71,7 +71,7 @@ namespace GameSparks.Api.Requests
 		}
 	}
 
-	public class DeviceAuthenticationRequest : GSTypedRequest<DeviceAuthenticationRequest, AuthenticationResponse>
+	public class DeviceAuthenticationRequest : ServerRequest<DeviceAuthenticationRequest, AuthenticationResponse>
 	{
 		public DeviceAuthenticationRequest() : base(".DeviceAuthenticationRequest")
 		{
@@ -114,7 +114,7 @@ namespace GameSparks.Api.Requests
 		}
 	}
 
-	public class FacebookConnectRequest : GSTypedRequest<FacebookConnectRequest, AuthenticationResponse>
+	public class FacebookConnectRequest : ServerRequest<FacebookConnectRequest, AuthenticationResponse>
 	{
 		public FacebookConnectRequest() : base(".FacebookConnectRequest")
 		{
@@ -145,7 +145,7 @@ namespace GameSparks.Api.Requests
 		}
 	}
 
-	public class SocialLeaderboardDataRequest : GSTypedRequest<SocialLeaderboardDataRequest, LeaderboardDataResponse>
+	public class SocialLeaderboardDataRequest : ServerRequest<SocialLeaderboardDataRequest, LeaderboardDataResponse>
 	{
 		public SocialLeaderboardDataRequest() : base(".SocialLeaderboardDataRequest")
 		{
@@ -170,7 +170,7 @@ namespace GameSparks.Api.Requests
 		}
 	}
 
-	public class ListGameFriendsRequest : GSTypedRequest<ListGameFriendsRequest, ListGameFriendsResponse>
+	public class ListGameFriendsRequest : ServerRequest<ListGameFriendsRequest, ListGameFriendsResponse>
 	{
 		public ListGameFriendsRequest() : base(".ListGameFriendsRequest")
 		{

@@ -36,7 +36,7 @@ namespace Holoville.HOTween
 
 	public static class HOTween
 	{
-		static List<ABSTweenComponent> tweens = new List<ABSTweenComponent>();
+		static List<Playback> tweens = new List<Playback>();
 
 		// Runs when the first tween is created, so the frames drive tweens from then on.
 		static HOTween()
@@ -71,7 +71,7 @@ namespace Holoville.HOTween
 
 		public static void Kill(object target)
 		{
-			foreach (ABSTweenComponent t in tweens)
+			foreach (Playback t in tweens)
 			{
 				Tweener tw = t as Tweener;
 				if (tw != null && tw.target == target)
@@ -81,7 +81,7 @@ namespace Holoville.HOTween
 			}
 		}
 
-		internal static T Add<T>(T t) where T : ABSTweenComponent
+		internal static T Add<T>(T t) where T : Playback
 		{
 			if (!tweens.Contains(t))
 			{
@@ -90,7 +90,7 @@ namespace Holoville.HOTween
 			return t;
 		}
 
-		internal static void Remove(ABSTweenComponent t)
+		internal static void Remove(Playback t)
 		{
 			tweens.Remove(t);
 		}
@@ -98,7 +98,7 @@ namespace Holoville.HOTween
 		static void Update()
 		{
 			float dt = Time.deltaTime;
-			foreach (ABSTweenComponent t in tweens.ToArray())
+			foreach (Playback t in tweens.ToArray())
 			{
 				if (!t.killed && !t.paused)
 				{

@@ -4,7 +4,7 @@ using Holoville.HOTween.Core;
 
 namespace Holoville.HOTween
 {
-	public class Sequence : ABSTweenComponent
+	public class Sequence : Playback
 	{
 		class Item
 		{

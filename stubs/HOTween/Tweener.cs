@@ -9,7 +9,7 @@ using Holoville.HOTween.Plugins.Core;
 
 namespace Holoville.HOTween
 {
-	public class Tweener : ABSTweenComponent
+	public class Tweener : Playback
 	{
 		class Prop
 		{

@@ -7,13 +7,13 @@ namespace I2.Loc
 {
 	public class LanguageSource
 	{
-		public List<string> mLanguages = new List<string>();
+		public List<string> languages = new List<string>();
 		internal Dictionary<string, string[]> terms = new Dictionary<string, string[]>();
 
 		internal LanguageSource(string csv)
 		{
 			List<List<string>> rows = ParseCsv(csv);
-			mLanguages.AddRange(rows[0].GetRange(1, rows[0].Count - 1));
+			languages.AddRange(rows[0].GetRange(1, rows[0].Count - 1));
 			for (int i = 1; i < rows.Count; i++)
 			{
 				if (rows[i][0].Length > 0)
@@ -23,9 +23,10 @@ namespace I2.Loc
 			}
 		}
 
-		public int GetLanguageIndex(string language, bool allowDiscartingRegion = true)
+		// The languages here carry no region, so anyRegion changes nothing.
+		public int GetLanguageIndex(string language, bool anyRegion = true)
 		{
-			return mLanguages.IndexOf(language);
+			return languages.IndexOf(language);
 		}
 
 		// Fields are split on commas; a quoted field may hold commas, line breaks and doubled quotes.
@@ -146,7 +147,7 @@ namespace I2.Loc
 
 		public static List<string> GetAllLanguages()
 		{
-			return new List<string>(Sources[0].mLanguages);
+			return new List<string>(Sources[0].languages);
 		}
 
 		// The current language's text, or the term itself when it has none.

@@ -20,7 +20,7 @@ namespace TMPro
 		public Extents lineExtents;
 	}
 
-	public class TMP_TextInfo
+	public class TextLines
 	{
 		public LineInfo[] lineInfo;
 	}
@@ -39,12 +39,12 @@ namespace TMPro
 		}
 
 		// Each line runs from x = 0 to its width.
-		public TMP_TextInfo textInfo
+		public TextLines textInfo
 		{
 			get
 			{
 				string[] lines = Lines();
-				TMP_TextInfo info = new TMP_TextInfo { lineInfo = new LineInfo[lines.Length] };
+				TextLines info = new TextLines { lineInfo = new LineInfo[lines.Length] };
 				for (int i = 0; i < lines.Length; i++)
 				{
 					info.lineInfo[i].lineExtents.max = new Vector2(Width(lines[i]), fontSize);

@@ -47,7 +47,7 @@ namespace UnityEngine
 
 	public static class Debug
 	{
-		public static bool isDebugBuild { get { return true; } }
+		public static bool isDebugBuild { get { return Host.DebugBuild; } }
 
 		public static void Log(object message) { Host.Log("[Log] " + message); }
 		public static void LogWarning(object message) { Host.Log("[Warning] " + message); }

@@ -18,6 +18,8 @@ namespace UnityEngine
 		public static Action<string> Logger;
 		// Exceptions game code threw into the engine (logged as Debug.LogException does).
 		public static int ExceptionCount;
+		// What Debug.isDebugBuild answers: a developer build (the start's --debug).
+		public static bool DebugBuild;
 		// GUI hooks: the next TextField returns GuiTypedText (up to a tab, the rest goes to the field after); a Button labelled GuiTappedLabel returns true once.
 		public static string GuiTypedText;
 		public static string GuiTappedLabel;
@@ -26,7 +28,7 @@ namespace UnityEngine
 		{
 			public MonoBehaviour owner;
 			public string method;
-			public float due, rate;
+			public float due;
 		}
 
 		internal static List<GameObject> objects = new List<GameObject>();
@@ -135,18 +137,14 @@ namespace UnityEngine
 			{
 				if (!invokes.Contains(i) || Time.time < i.due)
 					continue;
-				if (i.rate > 0)
-					i.due += i.rate;
-				else
-					invokes.Remove(i);
+				invokes.Remove(i);
 				if (!Call(i.owner, i.method, null))
 					Debug.LogError("Trying to Invoke method: " + i.owner.GetType().Name + "." + i.method + " couldn't be called.");
 			}
-			RunRoutines(false);
+			RunRoutines();
 			Raise(AfterUpdate);
 			Message("LateUpdate");
 			Message("OnGUI");
-			RunRoutines(true);
 			foreach (KeyValuePair<Object, float> d in doomed.ToArray())
 				if (d.Value <= Time.time)
 				{
@@ -485,7 +483,7 @@ namespace UnityEngine
 			}
 		}
 
-		static void RunRoutines(bool endOfFrame)
+		static void RunRoutines()
 		{
 			foreach (Coroutine co in routines.ToArray())
 			{
@@ -493,9 +491,7 @@ namespace UnityEngine
 				bool due;
 				if (co.done)
 					due = false;
-				else if (w is WaitForEndOfFrame)
-					due = endOfFrame;
-				else if (endOfFrame || co.frame >= frame)
+				else if (co.frame >= frame)
 					due = false;
 				else if (w is WaitForSeconds)
 					due = Time.time >= co.until;

@@ -434,12 +434,7 @@ namespace UnityEngine
 
 	public class MonoBehaviour : Behaviour
 	{
-		public void Invoke(string methodName, float time) { InvokeRepeating(methodName, time, 0); }
-
-		public void InvokeRepeating(string methodName, float time, float repeatRate)
-		{
-			Host.invokes.Add(new Host.Invocation { owner = this, method = methodName, due = Time.time + time, rate = repeatRate });
-		}
+		public void Invoke(string methodName, float time) { Host.invokes.Add(new Host.Invocation { owner = this, method = methodName, due = Time.time + time }); }
 
 		public void CancelInvoke(string methodName) { Host.invokes.RemoveAll(i => i.owner == this && i.method == methodName); }
 
@@ -477,9 +472,5 @@ namespace UnityEngine
 		internal float seconds;
 
 		public WaitForSeconds(float seconds) { this.seconds = seconds; }
-	}
-
-	public sealed class WaitForEndOfFrame : YieldInstruction
-	{
 	}
 }

@@ -9,7 +9,7 @@ namespace Holoville.HOTween.Core
 		public delegate void TweenCallback();
 	}
 
-	public abstract class ABSTweenComponent
+	public abstract class Playback
 	{
 		public int loops = 1;
 		public LoopType loopType;
