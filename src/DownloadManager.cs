@@ -1,13 +1,15 @@
 using UnityEngine;
 using System.Collections;
+using System.Collections.Generic;
 using System.IO;
 using System.Net.Http;
 using System.Threading.Tasks;
 
 /// <summary>
 /// Gives images from the cache folder under Application.persistentDataPath, downloading and
-/// caching them first when they are not there. Only http(s) URLs can be downloaded; any other URL
-/// fails.
+/// caching them first when they are not there. A Graph API path (starting with "/") is asked of
+/// Facebook, whose answer names the picture's URL; http(s) and file URLs are downloaded, any other
+/// URL fails.
 /// </summary>
 public class DownloadManager : MonoBehaviour
 {
@@ -22,7 +24,21 @@ public class DownloadManager : MonoBehaviour
 		{
 			completed(SpriteFromPng(File.ReadAllBytes(path), imageName), imageName);
 		}
-		else if (url.StartsWith("http://") || url.StartsWith("https://"))
+		else if (url.StartsWith("/"))
+		{
+			FB.API(url, Facebook.HttpMethod.GET, (result) => {
+				Dictionary<string, object> answer = (Dictionary<string, object>)Facebook.MiniJSON.Json.Deserialize(result.Text);
+				if (answer.ContainsKey("data"))
+				{
+					DownloadImage((string)((Dictionary<string, object>)answer["data"])["url"], completed, failed, imageName, cacheFolder);
+				}
+				else
+				{
+					failed(imageName, "Can't download " + url + ": " + result.Text);
+				}
+			});
+		}
+		else if (url.StartsWith("http://") || url.StartsWith("https://") || url.StartsWith("file://"))
 		{
 			StartCoroutine(Download(url, completed, failed, imageName, folder, path));
 		}
@@ -38,7 +54,7 @@ public class DownloadManager : MonoBehaviour
 	private IEnumerator Download(string url, ImageDownloadCompleted completed, ImageDownloadFailed failed, string imageName, string folder, string path)
 	{
 		HttpClient client = new HttpClient();
-		Task<byte[]> task = client.GetByteArrayAsync(url);
+		Task<byte[]> task = url.StartsWith("file://") ? File.ReadAllBytesAsync(new System.Uri(url).LocalPath) : client.GetByteArrayAsync(url);
 		while (!task.IsCompleted)
 		{
 			yield return null;

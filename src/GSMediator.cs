@@ -133,11 +133,12 @@ public class GSMediator
 	}
 
 	/// <summary>
-	/// The level index is 0-based, like the server's levelProgress keys.
+	/// The level index is 0-based, like the server's levelProgress keys. The reward, added to the
+	/// local soft coins, goes with it so the record keeps it too.
 	/// </summary>
 	public void LevelComplete(LevelStats stats)
 	{
-		SendDurable("LevelComplete", "levelIndex", stats.levelData.levelIndex, "score", stats.score, "stars", stats.stars);
+		SendDurable("LevelComplete", "levelIndex", stats.levelData.levelIndex, "score", stats.score, "stars", stats.stars, "reward", stats.reward);
 	}
 
 	private string ShortCode(PowerUpType powerUp)

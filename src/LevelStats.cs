@@ -38,6 +38,7 @@ public class LevelStats
 	/// </summary>
 	public int tortillaChipsCollected;
 	public int doubleTortillaChipsCollected;
+	public int pizzaSlicesCollected;
 	public int ordersCompleted;
 
 	/// <summary>
@@ -115,6 +116,11 @@ public class LevelStats
 	public void RecordOrderCompleted(BaklavaGoal goal)
 	{
 		ordersCompleted++;
+	}
+
+	public void RecordPizzaSliceCollected(PizzaSlice slice)
+	{
+		pizzaSlicesCollected++;
 	}
 
 	public void RecordCoffeeTomatoSpatulaSwap()

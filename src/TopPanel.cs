@@ -159,6 +159,8 @@ abstract public class TopPanel : MonoBehaviour {
     var response = new CollectionResponse();
     response.collected = false;
 
+    levelStats.RecordPizzaSliceCollected(aSlice);
+
     return response;
   }
 

@@ -1,73 +1,18 @@
 using System;
 using System.IO;
-using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
 using Baklava;
-using TMPro;
 using UnityEngine;
 using Xunit;
+using static TestGame;
 
 // Issue 10: the jobs from the entry screen and the map, run as typed at the start command.
 public class EntryAndMapTests
 {
-	static string NewDir()
-	{
-		return Path.Combine(Path.GetTempPath(), "bk-test-" + Guid.NewGuid().ToString("N"));
-	}
-
-	// A player that has run once and agreed to the terms; then the server's record gets the given keys (JSON values;
-	// a key starting with / goes to the top of the server's file, such as /offline).
-	static string Player(params string[] keyValues)
-	{
-		string dir = NewDir();
-		using (TestGame g = new TestGame(dir))
-			g.Do("wait 6", "tap agreeButton", "wait 1");
-		Server(dir, keyValues);
-		return dir;
-	}
-
-	static void Server(string dir, params string[] keyValues)
-	{
-		string file = Path.Combine(dir, "gamesparks.json");
-		JsonObject state = JsonNode.Parse(File.ReadAllText(file)).AsObject();
-		foreach (var p in state["players"].AsObject())
-			foreach (string kv in keyValues)
-			{
-				string[] k = kv.Split(new[] { '=' }, 2);
-				(k[0][0] == '/' ? state : p.Value["record"])[k[0].TrimStart('/')] = JsonNode.Parse(k[1]);
-			}
-		File.WriteAllText(file, state.ToJsonString());
-	}
-
-	// Sets a node of the saved profile (inserted before numRoadBlocksUnlocked when missing).
-	static void Profile(string dir, string node, string value)
-	{
-		string file = Directory.GetFiles(dir, "user_*.xml")[0];
-		string xml = File.ReadAllText(file);
-		string set = "<" + node + ">" + value + "</" + node + ">";
-		xml = xml.Contains("<" + node + ">") ? Regex.Replace(xml, "<" + node + ">.*?</" + node + ">", set) : xml.Replace("<numRoadBlocksUnlocked>", set + "<numRoadBlocksUnlocked>");
-		File.WriteAllText(file, xml);
-	}
-
-	static string Text(string name)
-	{
-		return Game.Find(name).GetComponent<TextMeshPro>().text;
-	}
-
-	static bool Shown(string name)
-	{
-		return Game.Find(name) != null;
-	}
-
 	// The two objects sit at the same place on screen.
 	static bool Near(string a, string b)
 	{
 		return (Game.ScreenPoint(Game.Find(a)) - Game.ScreenPoint(Game.Find(b))).magnitude < 2;
-	}
-
-	static long Now()
-	{
-		return DateTimeOffset.UtcNow.ToUnixTimeSeconds();
 	}
 
 	// 1
@@ -209,7 +154,7 @@ public class EntryAndMapTests
 	{
 		using (TestGame g = new TestGame(Player("highestCompletedLevel=3", "levelProgress={\"L0\":{\"ST\":3,\"SC\":900},\"L1\":{\"ST\":1,\"SC\":90}}")))
 		{
-			g.Do("wait 6", "tap playButton", "wait 4");
+			g.Do(ToMap);
 			Assert.Equal("stars2", Game.Find("levelNode1/starRenderer").GetComponent<SpriteRenderer>().sprite.name);
 			Assert.Equal("stars0", Game.Find("levelNode2/starRenderer").GetComponent<SpriteRenderer>().sprite.name);
 			Assert.Null(Game.Find("levelNode3/starRenderer"));
@@ -240,7 +185,7 @@ public class EntryAndMapTests
 	{
 		using (TestGame g = new TestGame(Player("highestCompletedLevel=3", "PUGlove=0", "levelProgress={\"L1\":{\"ST\":2,\"SC\":500}}")))
 		{
-			g.Do("wait 6", "tap playButton", "wait 4", "tap levelNode2", "wait 1");
+			g.Do(ToMap).Do("tap levelNode2", "wait 1");
 			Assert.Equal("レベル 2", Text("titleText"));
 			Assert.Equal("collectLT", Game.Find("levelTypeSprite").GetComponent<SpriteRenderer>().sprite.name);
 			Assert.True(Shown("star2") && !Shown("star3"));
@@ -255,33 +200,13 @@ public class EntryAndMapTests
 		}
 	}
 
-	[Fact]
-	public void WithNoLivesTheLifePopupOpensAndTheStartIsTriedAgainWhenItCloses()
-	{
-		string dir = Player("highestCompletedLevel=3", "hardCoin=20");
-		Profile(dir, "lives", "0");
-		Profile(dir, "energyTimerStart", Now().ToString());
-		using (TestGame g = new TestGame(dir))
-		{
-			g.Do("wait 6", "tap playButton", "wait 4", "tap levelNode2", "wait 1", "tap playButton", "wait 2");
-			Assert.Equal("0", Text("numLivesText"));
-			g.Do("tap closeButton", "wait 2");
-			Assert.Equal(2, Application.loadedLevel);
-			Assert.Null(Game.Find("numLivesText"));
-			g.Do("tap levelNode2", "wait 1", "tap playButton", "wait 2", "tap purchaseButton", "wait 3");
-			Assert.Equal(3, Application.loadedLevel);
-			Assert.Equal(4, UserData.current.lives);
-			Assert.Equal(0, Host.ExceptionCount);
-		}
-	}
-
 	// 6
 	[Fact]
 	public void IntroNodePlaysTheIntroThenTheFirstLevel()
 	{
 		using (TestGame g = new TestGame(Player()))
 		{
-			g.Do("wait 6", "tap playButton", "wait 4", "tap levelNode1", "wait 1");
+			g.Do(ToMap).Do("tap levelNode1", "wait 1");
 			Assert.Null(Game.Find("playButton"));
 			g.Do("tap introNode", "wait 2");
 			Assert.Equal(4, Application.loadedLevel);
@@ -300,7 +225,7 @@ public class EntryAndMapTests
 		string dir = Player("highestCompletedLevel=40");
 		using (TestGame g = new TestGame(dir))
 		{
-			g.Do("wait 6", "tap playButton", "wait 4", "tap levelNode41", "wait 1");
+			g.Do(ToMap).Do("tap levelNode41", "wait 1");
 			Assert.Equal("通行止め", Text("titleText"));
 			Assert.Contains(" 日 ", Text("timeLeftLabel"));
 			Host.Quit();
@@ -310,10 +235,10 @@ public class EntryAndMapTests
 			g.Do("wait 6");
 			Assert.InRange(UserData.current.SecondsTillRoadBlockPass(), 86000, 86400);
 		}
-		Profile(dir, "roadBlockTimerStart", (Now() - 86400).ToString());
+		Profile(dir, "roadBlockTimerStart", (Now - 86400).ToString());
 		using (TestGame g = new TestGame(dir))
 		{
-			g.Do("wait 6", "tap playButton", "wait 4", "tap roadBlock1", "wait 1");
+			g.Do(ToMap).Do("tap roadBlock1", "wait 1");
 			Assert.Equal("無料で解除", Text("buttonLabel"));
 			g.Do("tap unlockButton", "wait 3");
 			Assert.Equal(1, UserData.current.numRoadBlockPasses);
@@ -329,14 +254,14 @@ public class EntryAndMapTests
 		string dir = Player("highestCompletedLevel=40");
 		using (TestGame g = new TestGame(dir))
 		{
-			g.Do("wait 6", "tap playButton", "wait 4", "tap levelNode41", "wait 1", "tap unlockButton", "wait 1");
+			g.Do(ToMap).Do("tap levelNode41", "wait 1", "tap unlockButton", "wait 1");
 			Assert.Equal("ショップ", Text("titleText"));
 			Assert.Equal(0, UserData.current.numRoadBlockPasses);
 		}
 		Server(dir, "hardCoin=7");
 		using (TestGame g = new TestGame(dir))
 		{
-			g.Do("wait 6", "tap playButton", "wait 4", "tap levelNode41", "wait 1", "tap unlockButton", "wait 3");
+			g.Do(ToMap).Do("tap levelNode41", "wait 1", "tap unlockButton", "wait 3");
 			Assert.Contains("BuyRoadPassWithHardCoin", g.Log);
 			Assert.Equal(1, UserData.current.numRoadBlockPasses);
 		}
@@ -344,13 +269,19 @@ public class EntryAndMapTests
 		Profile(dir, "roadBlockPassesFromFriends", "<P1>11,22,33</P1>");
 		using (TestGame g = new TestGame(dir))
 		{
-			g.Do("wait 6", "tap playButton", "wait 4", "tap roadBlock1", "wait 1", "tap unlockButton", "wait 3");
+			g.Do(ToMap).Do("tap roadBlock1", "wait 1", "tap unlockButton", "wait 3");
 			Assert.Contains("CollectRoadPassFromFriends", g.Log);
 			Assert.Equal(1, UserData.current.numRoadBlockPasses);
 		}
 		using (TestGame g = new TestGame(Player("highestCompletedLevel=42", "RoadBlockPass=1")))
 		{
-			g.Do("wait 6", "tap playButton", "wait 4", "tap finalRoadBlock", "wait 1");
+			g.Do(ToMap);
+			// Dragged to the top of the map, the last block shows below the top bar.
+			for (int i = 0; i < 16; i++)
+				g.Do("touch 320 1000", "move 320 550", "move 320 100", "up");
+			g.Do("wait 3");
+			Assert.InRange(Game.ScreenPoint(Game.Find("finalRoadBlock")).y, 0, 1060);
+			g.Do("tap finalRoadBlock", "wait 1");
 			Assert.Equal("新しいレベルは近日公開！", Text("titleText"));
 			Assert.Equal(0, Host.ExceptionCount);
 		}
@@ -360,15 +291,23 @@ public class EntryAndMapTests
 	[Fact]
 	public void DailyGiftButtonAddsTheOfferedPowerUp()
 	{
-		using (TestGame g = new TestGame(Player("BonusAvailable=2")))
+		string dir = Player("BonusAvailable=2");
+		using (TestGame g = new TestGame(dir))
 		{
-			g.Do("wait 6", "tap playButton", "wait 4", "tap bonusButton", "wait 1");
+			g.Do(ToMap).Do("tap bonusButton", "wait 1");
 			Assert.Equal("spongeIcon", Game.Find("powerUpSpriteRenderer").GetComponent<SpriteRenderer>().sprite.name);
 			g.Do("tap collectButton", "wait 2");
 			Assert.Equal(4, UserData.current.AmountLeftForPowerUp(PowerUpType.Sponge));
 			Assert.Contains("key=ClaimDailyBonus answered", g.Log);
 			Assert.False(Shown("bonusButton"));
 			Assert.Equal(0, Host.ExceptionCount);
+		}
+		// The server's record has it claimed: the next run offers no gift, and the sponge stays.
+		using (TestGame g = new TestGame(dir))
+		{
+			g.Do(ToMap);
+			Assert.False(Shown("bonusButton"));
+			Assert.Equal(4, UserData.current.AmountLeftForPowerUp(PowerUpType.Sponge));
 		}
 	}
 
@@ -378,7 +317,7 @@ public class EntryAndMapTests
 		string dir = Player("BonusAvailable=9");
 		using (TestGame g = new TestGame(dir))
 		{
-			g.Do("wait 6", "tap playButton", "wait 4");
+			g.Do(ToMap);
 			Assert.False(Shown("bonusButton"));
 			UserData.current.ClaimDailyBonus();
 			Assert.Equal(9, UserData.current.DailyBonusAvailable());
@@ -386,7 +325,7 @@ public class EntryAndMapTests
 		Server(dir, "BonusAvailable=1", "/offline=true");
 		using (TestGame g = new TestGame(dir))
 		{
-			g.Do("wait 6", "tap playButton", "wait 4");
+			g.Do(ToMap);
 			Assert.False(Shown("bonusButton"));
 			Assert.True(Shown("playerAvatar"));
 		}

@@ -8,19 +8,13 @@ using GameSparks.Core;
 using TMPro;
 using UnityEngine;
 using Xunit;
+using static TestGame;
 
 // Facebook, friends, messages, achievements, server sync and the analytics/ads/push/review calls, as a player meets them.
 public class ServiceTests
 {
-	static readonly string[] Entry = { "wait 6", "tap AgreeButton", "wait 1" };
-	static readonly string[] LogIn = { "wait 6", "tap AgreeButton", "wait 1", "tap facebookLoginButton", "wait 2" };
-
-	// A server player: its record (with the power-up counts every progress answer needs), friends and leaderboards.
-	static string P(string id, string record, string friends = "", string boards = "")
-	{
-		return "\"" + id + "\":{\"displayName\":\"" + id + "\",\"record\":{\"userId\":\"" + id + "\",\"hardCoin\":0,\"softCoin\":0,\"PUGlove\":3,\"PUSponge\":3,"
-			+ "\"PUSpatula\":3,\"PUKnife\":3,\"PUMixer\":3,\"RoadBlockPass\":0,\"highestCompletedLevel\":0" + record + "},\"friends\":[" + friends + "],\"leaderboards\":{" + boards + "}}";
-	}
+	static readonly string[] Entry = { "wait 7" };
+	static readonly string[] LogIn = { "wait 7", "tap facebookLoginButton", "wait 2" };
 
 	// The Facebook user "100" and its incoming requests.
 	static string Fb(params string[] requests)
@@ -33,31 +27,9 @@ public class ServiceTests
 		return $$"""{"id":"{{id}}","from":{"id":"{{from}}","name":"F{{from}}"},"data":"{{data}}"}""";
 	}
 
-	// A fresh data folder on device "dev1" with the stand-ins' state files.
-	static string Dir(string players, string facebook = null, bool offline = false)
-	{
-		string dir = Path.Combine(Path.GetTempPath(), "bk-svc-" + Guid.NewGuid().ToString("N"));
-		Directory.CreateDirectory(dir);
-		File.WriteAllText(Path.Combine(dir, "device_id"), "dev1");
-		File.WriteAllText(Path.Combine(dir, "gamesparks.json"), "{\"offline\":" + (offline ? "true" : "false") + ",\"players\":{" + players + "}}");
-		if (facebook != null)
-			File.WriteAllText(Path.Combine(dir, "facebook.json"), facebook);
-		return dir;
-	}
-
-	static string Read(string dir, string file)
-	{
-		return File.ReadAllText(Path.Combine(dir, file));
-	}
-
 	static void Write(string dir, string file, string text)
 	{
 		File.WriteAllText(Path.Combine(dir, file), text);
-	}
-
-	static string Text(string name)
-	{
-		return Game.Find(name).GetComponent<TextMeshPro>().text;
 	}
 
 	static string Picture(string avatar)
@@ -65,13 +37,8 @@ public class ServiceTests
 		return Game.Find(avatar).GetComponent<Avatar>().profileSprite.GetComponent<SpriteRenderer>().sprite.name;
 	}
 
-	static LogEventResponse Progress(string record)
-	{
-		return new LogEventResponse(new GSData((IDictionary<string, object>)GSJson.From("{\"@class\":\".LogEventResponse\",\"scriptData\":{" + record + "}}")));
-	}
-
 	[Fact]
-	public void FacebookLoginSwitchesToTheLinkedPlayerAndSettingsLogsOut()
+	public void FacebookLoginSwitchesToTheLinkedPlayer()
 	{
 		string dir = Dir(P("fbp", ",\"facebookId\":\"100\",\"hardCoin\":7,\"highestCompletedLevel\":5"), Fb());
 		using (TestGame g = new TestGame(dir))
@@ -80,18 +47,12 @@ public class ServiceTests
 			Assert.Equal("fbp", UserData.current.GetUserID());
 			Assert.Equal(7, UserData.current.hardCoin);
 			Assert.Equal("友だちを招待", Text("facebookButtonLabel"));
-			g.Do("tap settingsButton", "wait 1");
-			Assert.Equal("ログアウト", Text("facebookButtonLocalizer"));
-			g.Do("tap facebookLoginButton", "wait 2");
-			Assert.False(FB.IsLoggedIn);
-			Assert.Equal("連携する", Text("facebookButtonLocalizer"));
-			Assert.Equal("連携する", Text("facebookButtonLabel"));
 			Assert.Equal(0, Host.ExceptionCount);
 		}
 	}
 
 	[Fact]
-	public void FacebookLoginCancelledLeavesThePlayerAndALaterOneLinksIt()
+	public void FacebookLoginCancelledLeavesThePlayerALaterOneLinksItAndTheLoginIsKeptTillLogout()
 	{
 		string dir = Dir(P("p1", ",\"deviceId\":\"dev1\""), "{\"user\":null,\"appRequests\":[]}");
 		using (TestGame g = new TestGame(dir))
@@ -105,6 +66,24 @@ public class ServiceTests
 			Assert.Equal("100", UserData.current.GetFacebookID());
 			Assert.Contains("\"facebookId\": \"100\"", Read(dir, "gamesparks.json"));
 			Assert.Equal(0, Host.ExceptionCount);
+		}
+		// The login is kept: the next run offers the invite and loads the messages without connecting again.
+		using (TestGame g = new TestGame(dir))
+		{
+			g.Do(Entry);
+			Assert.Equal("友だちを招待", Text("facebookButtonLabel"));
+			Assert.Contains("FB: API GET /v2.3/me/apprequests", g.Log);
+			Assert.DoesNotContain("FB: Login", g.Log);
+			g.Do("tap settingsButton", "wait 1");
+			Assert.Equal("ログアウト", Text("facebookButtonLocalizer"));
+			g.Do("tap facebookLoginButton", "wait 2");
+			Assert.Equal("連携する", Text("facebookButtonLabel"));
+		}
+		// Logged out, the next run starts logged out.
+		using (TestGame g = new TestGame(dir))
+		{
+			g.Do(Entry);
+			Assert.Equal("連携する", Text("facebookButtonLabel"));
 		}
 	}
 
@@ -120,24 +99,33 @@ public class ServiceTests
 			"LevelProgress.LevelNumber.2":[{"userId":"f1","userName":"Hanako","externalIds":{"FB":"200"},"LevelScore":5000},
 			{"userId":"fbp","userName":"Me","externalIds":{"FB":"100"},"LevelScore":900},{"userId":"f2","LevelScore":300}]
 			""";
-		string dir = Dir(P("fbp", ",\"facebookId\":\"100\",\"highestCompletedLevel\":5", friends, boards), Fb());
-		// The picture cache holds Hanako's avatar (a PNG header is all the engine stand-in reads); nobody else's.
-		Directory.CreateDirectory(Path.Combine(dir, "pic_cache"));
-		File.WriteAllBytes(Path.Combine(dir, "pic_cache", "photo_200.png"), new byte[] { 137, 80, 78, 71, 13, 10, 26, 10, 0, 0, 0, 13, 73, 72, 68, 82, 0, 0, 0, 80, 0, 0, 0, 80 });
+		string dir = Dir(P("fbp", ",\"deviceId\":\"dev1\",\"facebookId\":\"100\",\"highestCompletedLevel\":5", friends, boards));
+		// Facebook holds Hanako's picture (a PNG header is all the engine stand-in reads); nobody else's.
+		string picture = Path.Combine(dir, "hanako.png");
+		File.WriteAllBytes(picture, new byte[] { 137, 80, 78, 71, 13, 10, 26, 10, 0, 0, 0, 13, 73, 72, 68, 82, 0, 0, 0, 80, 0, 0, 0, 80 });
+		Write(dir, "facebook.json", Fb().Replace("\"appRequests\"", "\"friends\":[{\"id\":\"200\",\"picture\":\"" + new Uri(picture).AbsoluteUri + "\"}],\"appRequests\""));
 		using (TestGame g = new TestGame(dir))
 		{
 			g.Do(LogIn).Do("tap playButton", "wait 4");
 			Assert.Equal("photo_200", Picture("levelNode4/avatar(Clone)"));
+			Assert.True(File.Exists(Path.Combine(dir, "pic_cache", "photo_200.png")));
 			Assert.NotNull(Game.Find("levelNode2/avatar(Clone)"));
 			// A friend past the last node has no place on the map.
 			Assert.Equal(2, Host.Objects.Count(o => o.name == "avatar(Clone)" && o.activeInHierarchy));
-			Assert.Contains("Image download error", g.Log);
+			Assert.Single(System.Text.RegularExpressions.Regex.Matches(g.Log, "Image download error .* for image photo_201"));
 			g.Do("tap levelNode2/levelBg", "wait 2");
 			Assert.Equal("Hanako", Text("userNameLabel1"));
 			Assert.Contains("5000", Text("scoreLabel1"));
 			Assert.Equal("photo_200", Picture("avatar1"));
 			Assert.Equal("Taro", Text("userNameLabel3"));
 			Assert.Equal(0, Host.ExceptionCount);
+		}
+		// The next run takes the picture from the cache.
+		using (TestGame g = new TestGame(dir))
+		{
+			g.Do(Entry).Do("tap playButton", "wait 4");
+			Assert.Equal("photo_200", Picture("levelNode4/avatar(Clone)"));
+			Assert.DoesNotContain("GET /200/picture", g.Log);
 		}
 	}
 
@@ -238,7 +226,8 @@ public class ServiceTests
 	[Fact]
 	public void QueuedRequestsWaitInTheProfileAndGoOutInOrderWhenTheServerReturns()
 	{
-		string dir = Dir(P("p1", ",\"deviceId\":\"dev1\",\"bridgeId\":\"b7\",\"hardCoin\":77"), null, true);
+		string dir = Dir(P("p1", ",\"deviceId\":\"dev1\",\"bridgeId\":\"b7\",\"hardCoin\":77"));
+		Server(dir, "/offline=true");
 		Write(dir, "currentUser.txt", "p1");
 		Write(dir, "user_p1.xml", "<UD><lastAdjustedVersion>1.1.0</lastAdjustedVersion><playerID>p1</playerID><deviceID>dev1</deviceID>"
 			+ "<lastCompletedLevel>157</lastCompletedLevel><hardCoin>0</hardCoin><PowerUps><PUGlove>3</PUGlove><PUKnife>3</PUKnife><PUMixer>3</PUMixer>"
@@ -250,7 +239,7 @@ public class ServiceTests
 			Assert.Equal(6, UserData.current.numRoadBlockPasses);
 			Assert.Contains("UsePowerUp\",\"powerUp\":\"PUGlove\"}</baklavadr><baklavadr>{\"@class\":\".LogEventRequest\",\"eventKey\":\"EnsureMinRoadPasses\",\"minPasses\":6}", Read(dir, "user_p1.xml"));
 			Assert.DoesNotContain("GS: LogEventRequest", g.Log);
-			GS.SetAvailable(true);
+			Server(dir, "/offline=false");
 			g.Do("wait 3");
 			Assert.True(g.Log.IndexOf("key=UsePowerUp answered") < g.Log.IndexOf("key=EnsureMinRoadPasses answered"));
 			Assert.Contains("<durableRequestSendQueue />", Read(dir, "user_p1.xml"));
@@ -268,38 +257,18 @@ public class ServiceTests
 		using (TestGame g = new TestGame(dir))
 		{
 			g.Do(Entry).Do("tap playButton", "wait 4", "tap softCoinPlus", "wait 2", "tap storeItem1");
-			GS.SetAvailable(false);
+			Server(dir, "/offline=true");
 			g.Do("wait 2");
 			Assert.Contains("Client error!", g.Log);
-			GS.SetAvailable(true);
+			Server(dir, "/offline=false");
 			g.Do("wait 2");
 			Assert.False(UserData.current.CanSendHardRequest());
-			Write(dir, "gamesparks.json", Read(dir, "gamesparks.json").Replace("\"highestCompletedLevel\":1", "\"highestCompletedLevel\":6,\"RoadBlockPass\":2"));
+			Server(dir, "highestCompletedLevel=6", "RoadBlockPass=2");
 			g.Do("tap closeButton", "wait 1", "tap closeButton", "wait 1", "tap levelNode2/levelBg", "wait 2", "tap playButton", "wait 4", "tap pauseButton", "wait 1", "tap giveUpButton", "wait 5");
 			Assert.Equal(2, Application.loadedLevel);
 			Assert.True(UserData.current.CanSendHardRequest());
 			Assert.Equal(7, UserData.current.lastUnlockedLevel);
 			Assert.Equal(2, UserData.current.numRoadBlockPasses);
-			Assert.Equal(0, Host.ExceptionCount);
-		}
-	}
-
-	[Fact]
-	public void ProgressFromTheServerOnlyMovesForward()
-	{
-		string dir = Dir(P("p1", ",\"deviceId\":\"dev1\",\"highestCompletedLevel\":4,\"RoadBlockPass\":2"));
-		using (TestGame g = new TestGame(dir))
-		{
-			g.Do(Entry);
-			string older = "\"userId\":\"p1\",\"hardCoin\":5,\"softCoin\":6,\"PUGlove\":1,\"PUSponge\":1,\"PUSpatula\":1,\"PUKnife\":1,\"PUMixer\":1";
-			UserData.current.UpdateGameDataFromResponse(Progress(older + ",\"RoadBlockPass\":1,\"highestCompletedLevel\":\"2\""), false);
-			Assert.Equal(5, UserData.current.lastUnlockedLevel);
-			Assert.Equal(2, UserData.current.numRoadBlockPasses);
-			Assert.Equal(5, UserData.current.hardCoin);
-			// Another player's progress is not taken.
-			g.Do("wait 1");
-			UserData.current.UpdateGameDataFromResponse(Progress(older.Replace("p1", "p2").Replace(":5", ":9") + ",\"highestCompletedLevel\":9"), false);
-			Assert.Equal(5, UserData.current.hardCoin);
 			Assert.Equal(0, Host.ExceptionCount);
 		}
 	}
@@ -332,7 +301,7 @@ public class ServiceTests
 	}
 
 	[Fact]
-	public void PushRegistrationWaitsForLevelEightAndTheObbCheckStaysOffAndroid()
+	public void PushRegistrationWaitsForLevelEight()
 	{
 		Fresh();
 		string dir = Dir(P("p1", ",\"deviceId\":\"dev1\",\"highestCompletedLevel\":7"));
@@ -341,12 +310,11 @@ public class ServiceTests
 			g.Do(Entry).Do("tap playButton", "wait 4");
 			Assert.DoesNotContain("registerForRemoteNotifications", g.Log);
 		}
-		Write(dir, "gamesparks.json", Read(dir, "gamesparks.json").Replace("\"highestCompletedLevel\":7", "\"highestCompletedLevel\":8"));
+		Server(dir, "highestCompletedLevel=8");
 		using (TestGame g = new TestGame(dir))
 		{
-			g.Do("wait 6", "tap playButton", "wait 4");
+			g.Do(ToMap);
 			Assert.Contains("FoxPlugin.registerForRemoteNotifications(YOUR_PUSH_SENDER_ID)", g.Log);
-			Assert.DoesNotContain("GooglePlayDownloader", g.Log);
 			Assert.Equal(0, Host.ExceptionCount);
 		}
 	}

@@ -1,4 +1,4 @@
-// Stand-in for the Facebook SDK (FB, FBResult): the one local user and its incoming app requests live in facebook.json; answers come on the next frame.
+// Stand-in for the Facebook SDK (FB, FBResult): the one local user, whether it is logged in, its incoming app requests and users' pictures live in facebook.json; answers come on the next frame.
 using System;
 using System.Collections.Generic;
 using Facebook;
@@ -21,7 +21,7 @@ public static class FB
 		};
 	}
 
-	// A missing facebook.json is written with a default user and no requests, for a tester to edit.
+	// A missing facebook.json is written with a default user and no requests, for a tester to edit. An earlier run's login holds.
 	public static void Init(Action onInitComplete, Action<bool> onHideUnity)
 	{
 		Debug.Log("FB: Init");
@@ -35,6 +35,11 @@ public static class FB
 		ServiceStub.NextFrame(() =>
 		{
 			IsInitialized = true;
+			Dictionary<string, object> user = User();
+			object loggedIn;
+			ServiceStub.Load(StateFile).TryGetValue("loggedIn", out loggedIn);
+			IsLoggedIn = user != null && true.Equals(loggedIn);
+			AccessToken = IsLoggedIn ? Token(user) : null;
 			onInitComplete();
 		});
 	}
@@ -52,6 +57,7 @@ public static class FB
 			Dictionary<string, object> user = User();
 			IsLoggedIn = user != null;
 			AccessToken = IsLoggedIn ? Token(user) : null;
+			KeepLogin();
 			Debug.Log("FB: Login(" + scope + ") " + (IsLoggedIn ? "as " + user["id"] : "cancelled"));
 			callback(new FBResult(IsLoggedIn ? ServiceStub.Write(new Dictionary<string, object> { { "access_token", AccessToken }, { "user_id", user["id"] } }, false) : "{\"cancelled\":true}"));
 		});
@@ -62,9 +68,18 @@ public static class FB
 		Debug.Log("FB: Logout");
 		IsLoggedIn = false;
 		AccessToken = null;
+		KeepLogin();
 	}
 
-	// GET .../apprequests answers the file's "appRequests"; DELETE /<id> removes that request.
+	private static void KeepLogin()
+	{
+		Dictionary<string, object> state = ServiceStub.Load(StateFile);
+		state["loggedIn"] = IsLoggedIn;
+		ServiceStub.Save(StateFile, state);
+	}
+
+	// GET .../apprequests answers the file's "appRequests"; GET /<id>/picture the "picture" URL of the file's user or
+	// friend with that id; DELETE /<id> removes that request.
 	public static void API(string query, HttpMethod method, Action<FBResult> callback = null, Dictionary<string, string> formData = null)
 	{
 		ServiceStub.NextFrame(() =>
@@ -74,6 +89,14 @@ public static class FB
 			Dictionary<string, object> answer = new Dictionary<string, object>();
 			if (method == HttpMethod.GET && query.EndsWith("/apprequests"))
 				answer["data"] = requests;
+			else if (method == HttpMethod.GET && query.Contains("/picture"))
+			{
+				object url = Picture(state, query.Split('/')[1]);
+				if (url != null)
+					answer["data"] = new Dictionary<string, object> { { "url", url } };
+				else
+					answer["error"] = new Dictionary<string, object> { { "message", "no picture" } };
+			}
 			else if (method == HttpMethod.DELETE)
 			{
 				string id = query.Substring(query.LastIndexOf('/') + 1);
@@ -113,6 +136,19 @@ public static class FB
 		object user;
 		ServiceStub.Load(StateFile).TryGetValue("user", out user);
 		return user as Dictionary<string, object>;
+	}
+
+	private static object Picture(Dictionary<string, object> state, string id)
+	{
+		List<object> users = new List<object>(ServiceStub.Items(state, "friends"));
+		users.Add(User());
+		foreach (object user in users)
+		{
+			Dictionary<string, object> u = user as Dictionary<string, object>;
+			if (u != null && id.Equals(u["id"]) && u.ContainsKey("picture"))
+				return u["picture"];
+		}
+		return null;
 	}
 
 	private static string Token(Dictionary<string, object> user)

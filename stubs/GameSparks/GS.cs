@@ -1,4 +1,4 @@
-// Stand-in for the GameSparks connection (GameSparks.Core.GS) and its server: players kept in gamesparks.json, no cloud-code rules; answers come on a later frame.
+// Stand-in for the GameSparks connection (GameSparks.Core.GS) and its server: players kept in gamesparks.json, events write what they carry into the record; answers come on a later frame.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -40,13 +40,7 @@ namespace GameSparks.Core
 			};
 		}
 
-		// Host/test switch: false takes the server offline, true brings it back (from the next frame).
-		public static void SetAvailable(bool available)
-		{
-			online = available;
-		}
-
-		// GameSparksUnity enabled: nobody signed in, nothing queued; available a frame later unless the file says "offline": true.
+		// GameSparksUnity enabled: nobody signed in, nothing queued; available a frame later while the file does not say "offline": true.
 		internal static void Start()
 		{
 			Host.BeforeUpdate -= Tick;
@@ -54,7 +48,6 @@ namespace GameSparks.Core
 			queue.Clear();
 			playerId = null;
 			Available = false;
-			online = !true.Equals(Field(ServiceStub.Load(StateFile), "offline"));
 			startedAt = Time.unscaledTime;
 		}
 
@@ -71,8 +64,10 @@ namespace GameSparks.Core
 			queue.Add(new Pending { request = request, durable = durable, sentAt = Time.unscaledTime, deliver = deliver });
 		}
 
+		// The file's "offline" flag is read each frame, so a tester can take the server away and bring it back mid-run.
 		private static void Tick()
 		{
+			online = !true.Equals(Field(ServiceStub.Load(StateFile), "offline"));
 			if (Available != online && Time.unscaledTime > startedAt)
 			{
 				Available = online;
@@ -147,7 +142,19 @@ namespace GameSparks.Core
 			else if (playerId == null || !players.ContainsKey(playerId))
 				answer["error"] = new Dictionary<string, object> { { "authentication", "NOTAUTHORIZED" } };
 			else if (type == ".LogEventRequest")
-				answer["scriptData"] = Record(players, playerId);
+			{
+				Dictionary<string, object> record = Record(players, playerId);
+				Apply(request, record);
+				ServiceStub.Save(StateFile, state);
+				answer["scriptData"] = record;
+				if ((string)request["eventKey"] == "CanSpendMoney")
+				{
+					// The age is asked until a birth date is stored; then the record's "canSpend" (absent: may spend).
+					answer["scriptData"] = record = new Dictionary<string, object>(record);
+					record["ASK_FOR_AGE"] = Field(record, "birthYear") == null;
+					record["canSpend"] = !true.Equals(record["ASK_FOR_AGE"]) && !false.Equals(Field(record, "canSpend"));
+				}
+			}
 			else if (type == ".ListGameFriendsRequest")
 				answer["friends"] = ServiceStub.Items((Dictionary<string, object>)players[playerId], "friends");
 			else if (type == ".SocialLeaderboardDataRequest")
@@ -156,6 +163,54 @@ namespace GameSparks.Core
 				answer["leaderboardShortCode"] = code;
 				answer["data"] = ServiceStub.Items(ServiceStub.Child((Dictionary<string, object>)players[playerId], "leaderboards"), code);
 			}
+		}
+
+		// What an event carries, written into the record: cost from hard coins, softCost/softGain/reward on soft coins,
+		// amount of powerUp (UsePowerUp: one less), passes and completed levels only raised, the daily gift, the birth date.
+		private static void Apply(IDictionary<string, object> request, Dictionary<string, object> record)
+		{
+			string key = (string)request["eventKey"];
+			Add(record, "hardCoin", -Number(request, "cost"));
+			Add(record, "softCoin", Number(request, "softGain") + Number(request, "reward") - Number(request, "softCost"));
+			if (Field(request, "powerUp") != null)
+				Add(record, (string)request["powerUp"], key == "UsePowerUp" ? -1 : Number(request, "amount"));
+			Raise(record, "RoadBlockPass", Math.Max(Number(request, "passNo"), Number(request, "minPasses")));
+			if (key == "LevelComplete")
+			{
+				Dictionary<string, object> level = ServiceStub.Child(ServiceStub.Child(record, "levelProgress"), "L" + request["levelIndex"]);
+				Raise(level, "SC", Number(request, "score"));
+				Raise(level, "ST", Number(request, "stars"));
+				Raise(record, "highestCompletedLevel", Number(request, "levelIndex") + 1);
+			}
+			else if (key == "ClaimDailyBonus")
+			{
+				// Gift codes 1-5 are the power-ups in this order.
+				long code = Number(record, "BonusAvailable");
+				if (code >= 1 && code <= 5)
+					Add(record, new string[] { "PUGlove", "PUSponge", "PUSpatula", "PUKnife", "PUMixer" }[code - 1], 1);
+				record["BonusAvailable"] = 0;
+			}
+			else if (key == "SetBirthDate")
+			{
+				record["birthMonth"] = request["month"];
+				record["birthYear"] = request["year"];
+			}
+		}
+
+		private static long Number(IDictionary<string, object> data, string key)
+		{
+			object value = Field(data, key);
+			return value == null ? 0 : Convert.ToInt64(value);
+		}
+
+		private static void Add(Dictionary<string, object> data, string key, long amount)
+		{
+			data[key] = Number(data, key) + amount;
+		}
+
+		private static void Raise(Dictionary<string, object> data, string key, long value)
+		{
+			data[key] = Math.Max(Number(data, key), value);
 		}
 
 		private static void SignIn(Dictionary<string, object> players, string id, Dictionary<string, object> answer)
