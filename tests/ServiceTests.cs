@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using GameSparks.Api.Responses;
 using GameSparks.Core;
 using TMPro;
@@ -112,7 +113,7 @@ public class ServiceTests
 			Assert.NotNull(Game.Find("levelNode2/avatar(Clone)"));
 			// A friend past the last node has no place on the map.
 			Assert.Equal(2, Host.Objects.Count(o => o.name == "avatar(Clone)" && o.activeInHierarchy));
-			Assert.Single(System.Text.RegularExpressions.Regex.Matches(g.Log, "Image download error .* for image photo_201"));
+			Assert.Single(Regex.Matches(g.Log, "Image download error .* for image photo_201"));
 			g.Do("tap levelNode2/levelBg", "wait 2");
 			Assert.Equal("Hanako", Text("userNameLabel1"));
 			Assert.Contains("5000", Text("scoreLabel1"));
