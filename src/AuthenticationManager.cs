@@ -158,8 +158,8 @@ public class AuthenticationManager : MonoBehaviour {
 	}
 	
 	public void DeviceAuthenticate(string loginDeviceId, string loginDeviceOS, string loginDeviceType, string loginOperatingSystem) {
-		// didInitiateDeviceAuth is never reset here, so device auth is sent at most once per run,
-		// even if the request fails.
+		// didInitiateDeviceAuth is cleared when the request fails, so a later restart of the
+		// sign-in flow sends device auth again.
 		if( GS.Available && GS.Authenticated == false && didInitiateDeviceAuth == false ) {
 			Debug.Log("Device authenticating");
 			didInitiateDeviceAuth = true;
@@ -181,6 +181,7 @@ public class AuthenticationManager : MonoBehaviour {
 			request.Send((response) => {
 				GSDeviceAuthenticatedWithResponse(response); },
 			             (response) => {
+				didInitiateDeviceAuth = false;
 				Debug.LogError("auth fail: " + response.JSONString);
 			});
 		}

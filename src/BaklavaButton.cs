@@ -14,6 +14,7 @@ public class BaklavaButton : Button {
 
 	private float iconPadding = 2f;
 	private Vector3 defaultOffset = new Vector3(0f, 0f, -1f);
+	private Vector3 longBoundingBox;
     public Vector3 extraOffset = Vector3.zero;
 
 
@@ -32,6 +33,7 @@ public class BaklavaButton : Button {
 	/// Forces a full layout from the serialized values, even if unchanged.
 	/// </summary>
 	public void Awake() {
+		longBoundingBox = label.boundingBox;
 		SetIconType(iconType, true);
 	}
 
@@ -98,12 +100,14 @@ public class BaklavaButton : Button {
 					break;
 				case BaklavaButtonType.LongGreen:
 					sprRend.sprite = uiSpriteController.longGreenButton;
-					// Long types keep the label's current font size and bounding box.
+					// Long types keep the label's font size and the bounding box it had at Awake.
 					defaultOffset = new Vector3(2f, 4f, -1f);
+					label.boundingBox = longBoundingBox;
 					break;
 				case BaklavaButtonType.LongBlue:
 					sprRend.sprite = uiSpriteController.longBlueButton;
 					defaultOffset = new Vector3(2f, 4f, -1f);
+					label.boundingBox = longBoundingBox;
 					break;
 				case BaklavaButtonType.RegularRed:
 					sprRend.sprite = uiSpriteController.regularRedButton;

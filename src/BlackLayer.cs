@@ -61,21 +61,21 @@ public class BlackLayer : MonoBehaviour {
 			}
 			
 			if (black) {
-				// Fades in to 65% black over 0.5s, and the loader ring appears only after the fade
-				// finishes.
+				// Fades in to 65% black over 0.5s (at once without animation), and the loader ring
+				// appears only after the fade finishes.
 				renderer.gameObject.SetActive(true);
 				
 
 				TweenParms parms = new TweenParms().Prop("color", new Color(0, 0, 0, 0.65f)).
 					Ease(EaseType.Linear).
 					OnComplete(BlackAppearAnimationFinished);
-				colorTweener = HOTween.To(renderer, 0.5f, parms);
+				colorTweener = HOTween.To(renderer, shouldAnimate ? 0.5f : 0f, parms);
 
 			} else {				
 				TweenParms parms = new TweenParms().Prop("color", new Color(0, 0, 0, 0)).
 					Ease(EaseType.Linear).
 					OnComplete(BlackDisappearAnimationFinished);
-				colorTweener = HOTween.To(renderer, 0.5f, parms);
+				colorTweener = HOTween.To(renderer, shouldAnimate ? 0.5f : 0f, parms);
 				// The ring is hidden at once, and the object is deactivated when the fade-out
 				// ends.
 				if (loaderRing != null) {

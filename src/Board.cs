@@ -24,6 +24,11 @@ public class Board : MonoBehaviour {
 	/// </summary>
 	private bool needsToCreateMoreBonusItemsAfterFillVoids;
 	
+	/// <summary>
+	/// Set in Start just before BoardDidGetSetup, for listeners that come after the event.
+	/// </summary>
+	public bool didGetSetup { get; private set; }
+	
 	private const float mixMoveIntoPositionTime = 0.5f;
 	private const float addMixablePiecesDelay = 2.5f;
 	private const float mixerVisibleDuration = 2.8f;
@@ -1442,10 +1447,10 @@ public class Board : MonoBehaviour {
 		SquareIndex lastIndex = indices[numPieces - 1];
 		
 		// The fill waits at least for a super item blast or a product explosion if any chained
-		// piece carries one. A product takes precedence because it is checked last.
+		// piece carries one. The longer product time wins whatever the order.
 		foreach (Piece pc in piecesToCollect) {
 			if (pc.superItemType != SuperItemType.None) {
-				fillVoidsDelay = kSuperItemExplosionTime;
+				fillVoidsDelay = Mathf.Max(fillVoidsDelay, kSuperItemExplosionTime);
 			}
 			if (pc.pieceType == PieceType.ProductPiece) {
 				fillVoidsDelay = kProductExplosionTime;
@@ -2624,6 +2629,7 @@ public class Board : MonoBehaviour {
         
         // The first move check runs only after the board is built and scaled, so a board with no
         // chain is shuffled before play starts.
+        didGetSetup = true;
         EventManager.BoardDidGetSetup(this);
 		NextMoveCanBegin();
     }

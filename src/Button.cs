@@ -242,6 +242,8 @@ public class Button : MonoBehaviour
 	}
 	
 	protected virtual void SubscribeEvent(){
+		// Removed first, so subscribing from both OnEnable and the setter adds each handler once.
+		UnsubscribeEvent();
 		EasyTouch.On_TouchStart += On_TouchStart;
 		EasyTouch.On_TouchDown += On_TouchDown;
 		EasyTouch.On_TouchUp += On_TouchUp;

@@ -34,7 +34,8 @@ public class Dashboard : MonoBehaviour {
 	
 	UserData userData;
 	/// <summary>
-	/// Subscribe runs here and again in Init, so both together register each handler twice.
+	/// Subscribe runs here and again in Init; it removes the handlers first, so each stays
+	/// registered once.
 	/// </summary>
 	void Start()
 	{
@@ -43,6 +44,7 @@ public class Dashboard : MonoBehaviour {
 	}
 	
 	void Subscribe() {
+		Unsubscribe();
 		EventManager.OnLivesChanged += OnLivesChanged;
 		EventManager.OnUserDataUpdated += OnUserDataUpdated;
 	}
@@ -167,10 +169,7 @@ public class Dashboard : MonoBehaviour {
 		UpdateUserData();
 	}
 	
-	/// <summary>
-	/// Only OnUserDataUpdated is removed here; OnLivesChanged stays subscribed after destruction.
-	/// </summary>
 	void OnDestroy() {
-		EventManager.OnUserDataUpdated -= OnUserDataUpdated;
+		Unsubscribe();
 	}
 }

@@ -103,9 +103,12 @@ public class FBMessageResponder {
 		// Called when all messages have been deleted.
 		private void SendActualRequest() {
 			// default(BaklavaMessageType) marks a group with no set type, and such a group is not
-			// answered.
+			// answered; it finishes at once so the next group can start.
 			if (messageType == BaklavaData.BaklavaMessageType.AppInvite || messageType == default(BaklavaData.BaklavaMessageType)) {
 				// nothing to send back
+				if (finishedCallback != null) {
+					finishedCallback(this);
+				}
 			} else if (messageType == BaklavaData.BaklavaMessageType.LifeRequested) {
 				string requestDataString = BaklavaData.DataFunctions.MessageStringFromMessageType(BaklavaData.BaklavaMessageType.LifeSent);
 				

@@ -449,6 +449,8 @@ public class GameController : MonoBehaviour
 
 	private void MixingEnded()
 	{
-		this.boardInput.SetInputEnabled(true);
+		// Input comes back only as far as the game allows it now: not while paused, after the
+		// level ended or while an opening popup is pending.
+		this.SetGameInputEnabled(this.gameInputEnabled);
 	}
 }

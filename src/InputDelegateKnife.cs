@@ -30,7 +30,7 @@ public class InputDelegateKnife : InputDelegate {
             int numCols = board.numCols;
             // Scans from the bottom row upward, left to right within a row, and stops at the first
             // valid piece. If nothing qualifies, no piece is chosen.
-            for(int row = board.numRows - 1; row > 0; row--) {
+            for(int row = board.numRows - 1; row >= 0; row--) {
                 for(int col = 0; col < numCols; col++) {
                     centerIndex.row = row;
                     centerIndex.column = col;

@@ -29,7 +29,7 @@ public class InputDelegateSponge : InputDelegate {
             int numCols = board.numCols;
             // Scans from the bottom row upward, left to right, and takes the first valid piece. If
             // none is found, no piece is chosen.
-            for(int row = board.numRows - 1; row > 0; row--) {
+            for(int row = board.numRows - 1; row >= 0; row--) {
                 for(int col = 0; col < numCols; col++) {
                     centerIndex.row = row;
                     centerIndex.column = col;

@@ -309,7 +309,8 @@ public class LevelMap : MonoBehaviour {
 		{
 			return false;
 		}
-		return !userData.didDisplayLastUnlock;
+		// Level 1 has no node before it to unlock from.
+		return !userData.didDisplayLastUnlock && highestUnlockedLevel > 1;
 	}
 
 	void LevelZero()

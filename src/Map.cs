@@ -168,7 +168,7 @@ public class Map : MonoBehaviour
 					{
 						scrollPos = (toScrollY > scrollMax) ? scrollMax : scrollMin;
 						
-						scrollSpeed = Mathf.Min(scrollOffScreenMaxSpeed, scrollSpeed);
+						scrollSpeed = Mathf.Clamp(scrollSpeed, -scrollOffScreenMaxSpeed, scrollOffScreenMaxSpeed);
 						isEnterOffsetZone = true;
 					}
 					else

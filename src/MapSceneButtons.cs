@@ -194,6 +194,7 @@ public class MapSceneButtons : MonoBehaviour
 			// avatar is hidden.
 			if (displayLevelIndex < levels.Length)
 			{
+				friendAvatar.gameObject.SetActive(true);
 				friendAvatar.transform.parent = levels[displayLevelIndex].transform;
 				// Offset to the right of the node so it does not cover the level marker.
 				friendAvatar.transform.localPosition = new Vector3(0.75f, 0, 0);

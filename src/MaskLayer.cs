@@ -31,6 +31,13 @@ public class MaskLayer : MonoBehaviour
 
         StretchToFullScreen();
     }
+
+    void OnDestroy()
+    {
+        // The mask texture and the material instance were made for this layer alone.
+        Destroy(createdRenderTexture);
+        Destroy(mat);
+    }
     
     private void StretchToFullScreen()
     {

@@ -150,8 +150,7 @@ public class Pizza : Piece
     void RecreateSlices() 
 	{
         float depth = pizzaSlices.transform.localPosition.z;
-        // Destroys only the component; the old slice GameObject is not destroyed by this call.
-        Destroy(pizzaSlices);
+        Destroy(pizzaSlices.gameObject);
         _slicesLeft = 8;
         slicesCollectedInCurrentBatch = 0;
 

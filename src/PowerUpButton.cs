@@ -62,7 +62,8 @@ public class PowerUpButton : MonoBehaviour {
         } else {
             lockObject.SetActive(false);
             powerUpSpriteRenderer.gameObject.SetActive(true);
-            curtain.SetActive(false);
+            // The curtain stays while no items are left.
+            curtain.SetActive(numItems < 1);
             numItemsBg.gameObject.SetActive(true);
         }
         UpdateButtonActiveStatus();

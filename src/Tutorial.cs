@@ -176,9 +176,9 @@ public class Tutorial : MonoBehaviour
 		
 		if (didInit)
         {
-            // With no board there is no setup event to wait for, so the step starts now. Otherwise
-            // OnBoardDidGetSetup starts it.
-            if (boardDidSetup || board == null)
+            // With no board there is no setup event to wait for, so the step starts now, as it does
+            // when the board was set up before Init. Otherwise OnBoardDidGetSetup starts it.
+            if (boardDidSetup || board == null || board.didGetSetup)
             {
                 StartCurrentStep();
             }
@@ -698,6 +698,9 @@ public class Tutorial : MonoBehaviour
     //all steps completed
     private void TutorialComplete()
     {
+        // Runs once: later moves and events no longer reach the tutorial.
+        Unsubscribe();
+
         if (board != null)
         {
             maskLayer.HighlightIndices(null, board);
@@ -742,6 +745,11 @@ public class Tutorial : MonoBehaviour
     {
         Unsubscribe();
         
+        if (linkAnimater != null)
+        {
+            linkAnimater.Kill();
+        }
+
         // Links are parented to the board, so they are destroyed here rather than with this
         // object.
         ClearChain();

@@ -252,9 +252,9 @@ public class UserSocialData {
 	
 	private void _LoadFriends() {
 		didStartLoadingFriends = true;
-		// Stored so UpdateFriendsList can skip the player's own entry; this holds the Facebook id
-		// and is compared against GameSparks player ids there.
-		currentPlayerId = UserData.current.GetFacebookID();
+		// Stored so UpdateFriendsList can skip the player's own entry, compared against GameSparks
+		// player ids there.
+		currentPlayerId = UserData.current.GetUserID();
 		new ListGameFriendsRequest().Send((response) => {
 				if (!response.HasErrors) {
 					this.UpdateFriendsList(response);
@@ -364,7 +364,8 @@ public class UserSocialData {
 	    // Replaces the whole list, so friends that have gone are dropped.
 	    this.friends.Clear();
 	    foreach ( GameSparks.Api.Responses.ListGameFriendsResponse._Player player in response.Friends ) {
-	    	if (player.Id != null && player.Id != this.currentPlayerId) {
+	    	// A friend without a linked Facebook id has no picture or map place, so it is left out.
+	    	if (player.Id != null && player.Id != this.currentPlayerId && player.ExternalIds != null) {
 				FriendProfile profile = new FriendProfile();
 				int? highestCompletedLevel = player.ScriptData.GetInt("highestCompletedLevel");
 				profile.highestCompletedLevel = highestCompletedLevel ?? 0;

@@ -62,7 +62,14 @@ public class EntryAndMapTests
 		Server(dir, "/offline=false");
 		using (TestGame g = new TestGame(dir))
 		{
+			// The server goes just as the sign-in is sent and comes back: the sign-in is sent again.
+			for (int i = 0; i < 300 && !g.Log.Contains("Device authenticating"); i++)
+				g.Do("wait 0.01");
+			Server(dir, "/offline=true");
+			g.Do("wait 1");
+			Server(dir, "/offline=false");
 			g.Do("wait 6");
+			Assert.Contains("auth fail", g.Log);
 			Assert.True(AuthenticationManager.shared.IsGameSparksLoggedIn());
 			Assert.Equal(5, UserData.current.highestCompletedLevel);
 			Assert.Equal(0, Host.ExceptionCount);

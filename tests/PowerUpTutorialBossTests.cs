@@ -54,7 +54,14 @@ public class PowerUpTutorialBossTests
 					g.Do("touch " + Play.Point(0, 1), "up");
 				g.Do("tap okButton");
 				if (t == PowerUpType.Mixer)
+				{
 					Assert.True(GameController.shared.mixer.activeSelf);
+					// Paused while the mixer runs: when it ends the board stays off until play goes on.
+					g.Do("tap pauseButton", "wait 6");
+					Play.Draw(g, Play.Chain(p => true, 3));
+					Assert.Equal(moves, Play.MovesLeft);
+					g.Do("tap continueButton");
+				}
 				g.Do("wait 6");
 				Assert.Equal(2, User.AmountLeftForPowerUp(t));
 				Assert.Equal(1, GameController.shared.levelStats.NumPowerUpsUsed(t));

@@ -91,7 +91,9 @@ public class ServiceTests
 	[Fact]
 	public void FriendsStandOnTheirLevelsAndTheTopThreeShowInTheLevelPopup()
 	{
+		// A game friend with no Facebook id linked has no place on the map.
 		string friends = """
+			{"id":"f0","displayName":"NoFacebook","scriptData":{"highestCompletedLevel":2}},
 			{"id":"f1","displayName":"Hanako","externalIds":{"FB":"200"},"scriptData":{"highestCompletedLevel":3}},
 			{"id":"f2","displayName":"Taro","externalIds":{"FB":"201"},"scriptData":{"highestCompletedLevel":1}},
 			{"id":"f3","displayName":"Far","externalIds":{"FB":"202"},"scriptData":{"highestCompletedLevel":500}}
