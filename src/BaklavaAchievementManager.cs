@@ -499,8 +499,8 @@ public class BaklavaAchievementManager {
 	}
 	
 	public void Save() {
-		// Any failure while building, encrypting or writing is swallowed, so a failed save leaves
-		// the previous file in place and reports nothing.
+		// Any failure while building, encrypting or writing is logged, and a failed save leaves
+		// the previous file in place.
 		try {
 			XmlDocument doc = new XmlDocument();
 			
@@ -525,6 +525,7 @@ public class BaklavaAchievementManager {
 			
 			File.WriteAllBytes(AchievementsDataPath(), encryptedData);
 		} catch (Exception e) {
+			Debug.LogException(e);
 		}
 	}
 	

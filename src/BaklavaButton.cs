@@ -43,7 +43,7 @@ public class BaklavaButton : Button {
 			if (iconType == BaklavaButtonIconType.None) {
 
 				if (rightIcon != null) {
-					Destroy(rightIcon);
+					Destroy(rightIcon.gameObject);
                     rightIcon = null;
 				}
 			} else {

@@ -51,7 +51,7 @@ public class FriendDisplay : MonoBehaviour
 				nameLabel.text = friendProfile.TruncatedUserName (12);
 				avatar.LoadFriendProfile (_friendProfile);
 
-				if ((nameLabel.baklavaMissingCharacters > 3) && (nameLabel.baklavaMissingCharacters > 4))
+				if (nameLabel.baklavaMissingCharacters > 3)
 						nameLabel.text = "Player";
 		}
 

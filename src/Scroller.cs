@@ -112,7 +112,7 @@ public class Scroller : MonoBehaviour
 					if(newScrollPos < scrollMax || newScrollPos > scrollMin)
 					{
 						scrollPos = (newScrollPos < scrollMax) ? scrollMax : scrollMin;
-						scrollSpeed = Mathf.Min(offScreenMaxSpeed, scrollSpeed);
+						scrollSpeed = Mathf.Clamp(scrollSpeed, -offScreenMaxSpeed, offScreenMaxSpeed);
 						isEnterOffsetZone = true;			
 					}
 					else
