@@ -59,7 +59,7 @@ using Baklava;
 						if (curPiece.Chainable(neighbor))
 						{
 							aChain.Add(neighbor.PieceIndex());
-							if (aChain.Count >= 3)
+							if (aChain.Count >= Constants.MIN_CHAIN)
 							{
 								break;
 							}
@@ -67,7 +67,7 @@ using Baklava;
 					}
 
 					// if the chain is less than the minimum then keep looking for additional pieces
-					if (aChain.Count < 3)
+					if (aChain.Count < Constants.MIN_CHAIN)
 					{
 						// clear the chain
 						aChain.Clear();
@@ -103,7 +103,7 @@ using Baklava;
 							}
 						}
 					}
-					if (aChain.Count >= 3)
+					if (aChain.Count >= Constants.MIN_CHAIN)
 					{
 						// Setting both indices to their limits ends both loops once a chain is
 						// found.
@@ -113,7 +113,7 @@ using Baklava;
 				}
 			}
 
-			if (aChain.Count < 3)
+			if (aChain.Count < Constants.MIN_CHAIN)
 			{
 				aChain.Clear();
 				// just try to collect some product

@@ -110,12 +110,12 @@ public class Board : MonoBehaviour {
 	/// Awake overrides this from level data. When products are off it becomes 100000, so no product
 	/// is ever earned.
 	/// </summary>
-	public int piecesPerProduct = 20;
+	public int piecesPerProduct = Constants.PIECES_PER_PRODUCT;
 	/// <summary>
 	/// Chains at least this long made by the user create a super item. Awake sets 100000 when super
 	/// items are disabled, which makes the threshold unreachable.
 	/// </summary>
-	private int MIN_SUPER_CHAIN = 6;
+	private int MIN_SUPER_CHAIN = Constants.MIN_SUPER_CHAIN;
 	
 	private int _numRows;
 	private int _numCols;
@@ -228,8 +228,7 @@ public class Board : MonoBehaviour {
 	}
 	
 	public Piece PieceAtIndex(SquareIndex ind) {
-		Piece result = pieceScripts[ind.row, ind.column];
-		return result;
+		return pieceScripts[ind.row, ind.column];
 	}
 	
 	/// <summary>
@@ -1329,15 +1328,15 @@ public class Board : MonoBehaviour {
 	
 	/// <summary>
 	/// Turns products earned through the product counter into queued ProductPiece descriptors.
-	/// colForProducts is passed as the descriptor's item type argument.
+	/// productItemType is passed as the descriptor's item type argument.
 	/// </summary>
 	void CheckForUpcomingProductAdditions() {
 		int numProductsToAdd = 0;
-		int colForProducts = -1;
+		int productItemType = -1;
 		
-		numProductsToAdd = boardInput.productCounter.CheckoutProductsToAdd(out colForProducts);
+		numProductsToAdd = boardInput.productCounter.CheckoutProductsToAdd(out productItemType);
 		for (int i = 0; i < numProductsToAdd; i++) {
-			upcomingPieces.Add(new PieceDescriptor(PieceType.ProductPiece, SuperItemType.None, colForProducts));
+			upcomingPieces.Add(new PieceDescriptor(PieceType.ProductPiece, SuperItemType.None, productItemType));
 		}
 	}
 	
@@ -1618,7 +1617,7 @@ public class Board : MonoBehaviour {
 		
 		Piece pieceScript = null;
 		
-        float p = 0;
+        float fallDelay = 0;
         
         // Rows run bottom-up, so a piece moved down this pass leaves an empty cell that the next
         // row up sees in the same pass.
@@ -1638,8 +1637,8 @@ public class Board : MonoBehaviour {
 								somethingWillChange = true;
 								pieceScript = pieceScripts[r + 1, c - 1];
                                 pieceScript.StartFalling();
-								p = AnimateFallingPiece(pieceScript.gameObject, r, c, kMoveTime, false);
-								maxDelay = Mathf.Max(p, maxDelay);
+								fallDelay = AnimateFallingPiece(pieceScript.gameObject, r, c, kMoveTime, false);
+								maxDelay = Mathf.Max(fallDelay, maxDelay);
                                 pieces[r, c] = pieces[(r + 1), c - 1];
                                 pieceScripts[r, c] = pieceScript;
 								pieces[r + 1, c - 1] = '.';
@@ -1656,8 +1655,8 @@ public class Board : MonoBehaviour {
 								GameObject pieceObject = pieceScripts[r + 1, c + 1].gameObject;
 								pieceScript = pieceScripts[r + 1, c + 1];
 								pieceScript.StartFalling();
-								p = AnimateFallingPiece(pieceObject, r, c, kMoveTime, false);
-								maxDelay = Mathf.Max(p, maxDelay);
+								fallDelay = AnimateFallingPiece(pieceObject, r, c, kMoveTime, false);
+								maxDelay = Mathf.Max(fallDelay, maxDelay);
 								pieces[r, c] = pieces[(r + 1), c + 1];
                                 pieceScripts[r, c] = pieceScript;
 								pieces[r + 1, c + 1] = '.';
@@ -1710,15 +1709,15 @@ public class Board : MonoBehaviour {
 							pieceScript.SetLocalXYPosition(pos);
 							pieceScript.gameObject.SetActive(false);
 							
-							p = AnimateFallingPiece(pieceScript.gameObject, r, c, kMoveTime, true);
-							maxDelay = Mathf.Max(p, maxDelay);
+							fallDelay = AnimateFallingPiece(pieceScript.gameObject, r, c, kMoveTime, true);
+							maxDelay = Mathf.Max(fallDelay, maxDelay);
                         }
                         else if (pieceScripts[r + 1, c] != null && pieceScripts[r + 1, c].ShouldFallInCurrentTurn()) {
 							somethingWillChange = true;
                             pieceScript = pieceScripts[r + 1, c];
 							pieceScript.StartFalling();
-                            p = AnimateFallingPiece(pieceScript.gameObject, r, c, kMoveTime, false);
-							maxDelay = Mathf.Max(p, maxDelay);
+                            fallDelay = AnimateFallingPiece(pieceScript.gameObject, r, c, kMoveTime, false);
+							maxDelay = Mathf.Max(fallDelay, maxDelay);
                             pieces[r, c] = pieces[r + 1, c];
                             pieceScripts[r, c] = pieceScript;
                             pieces[r + 1, c] = '.';
@@ -1741,8 +1740,8 @@ public class Board : MonoBehaviour {
 								somethingWillChange = true;
 								pieceScript = pieceScripts[r + 1, c - 1];
 								pieceScript.StartFalling();
-								p = AnimateFallingPiece(pieceScript.gameObject, r, c, kMoveTime, false);
-	                            maxDelay = Mathf.Max(p, maxDelay);
+								fallDelay = AnimateFallingPiece(pieceScript.gameObject, r, c, kMoveTime, false);
+	                            maxDelay = Mathf.Max(fallDelay, maxDelay);
 								pieces[r, c] = pieces[(r + 1), c - 1];
 	                            pieceScripts[r, c] = pieceScript;
 								pieces[r + 1, c - 1] = '.';
@@ -1755,8 +1754,8 @@ public class Board : MonoBehaviour {
 								GameObject pieceObject = pieceScripts[r + 1, c + 1].gameObject;
 								pieceScript = pieceScripts[r + 1, c + 1];
 								pieceScript.StartFalling();
-								p = AnimateFallingPiece(pieceObject, r, c, kMoveTime, false);
-	                            maxDelay = Mathf.Max(p, maxDelay);
+								fallDelay = AnimateFallingPiece(pieceObject, r, c, kMoveTime, false);
+	                            maxDelay = Mathf.Max(fallDelay, maxDelay);
 								pieces[r, c] = pieces[(r + 1), c + 1];
 	                            pieceScripts[r, c] = pieceScript;
 								pieces[r + 1, c + 1] = '.';
@@ -2152,7 +2151,7 @@ public class Board : MonoBehaviour {
 		Functions.Shuffle<Piece>(mixablePieces);
 		
 		// Force a chain to be on the board after this shuffle piece.
-		int maxPieceTypes = 7;
+		int maxPieceTypes = Constants.MAX_PIECE_TYPES;
 		int[] numOfEachItem = new int[maxPieceTypes];
 		for (int i = 0; i < maxPieceTypes; i++) {
 			numOfEachItem[i] = 0;
@@ -2163,19 +2162,19 @@ public class Board : MonoBehaviour {
 			}
 		}
 		// Picks the lowest item type with at least 3 pieces. If there is none, no chain is forced.
-		int pieceTypeToChain = -1;
+		int itemTypeToChain = -1;
 		for (int i = 0; i < maxPieceTypes; i++) {
-			if (numOfEachItem[i] >= 3) {
-				pieceTypeToChain = i;
+			if (numOfEachItem[i] >= Constants.MIN_CHAIN) {
+				itemTypeToChain = i;
 				break;
 			}
 		}
 		
-		if (pieceTypeToChain != -1) {
-			List<Piece> piecesToChain = new List<Piece>(3);
+		if (itemTypeToChain != -1) {
+			List<Piece> piecesToChain = new List<Piece>(Constants.MIN_CHAIN);
 			int tmpChainLength = 0;
 			foreach (Piece pc in mixablePieces) {
-				if (tmpChainLength < 3 && pc.pieceType == PieceType.ItemPiece && pc.itemType == pieceTypeToChain) {
+				if (tmpChainLength < Constants.MIN_CHAIN && pc.pieceType == PieceType.ItemPiece && pc.itemType == itemTypeToChain) {
 					piecesToChain.Add(pc);
 					tmpChainLength++;
 				}
@@ -2183,7 +2182,7 @@ public class Board : MonoBehaviour {
 				mixingScribble[pc.row, pc.col] = 'X';
 			}
 			
-			List<Piece> destinationPieces = new List<Piece>(3);
+			List<Piece> destinationPieces = new List<Piece>(Constants.MIN_CHAIN);
 			// Looks for a mixable piece with at least two mixable neighbours among its 8
 			// surrounding cells. The first two neighbours plus that piece make three connected
 			// destination cells.
@@ -2341,7 +2340,7 @@ public class Board : MonoBehaviour {
 				piecesPerProduct = levelData.numPiecesPerProduct;				
 			}
 			else {
-				piecesPerProduct = 20;
+				piecesPerProduct = Constants.PIECES_PER_PRODUCT;
 			}
 		}
 		else {
@@ -2349,7 +2348,7 @@ public class Board : MonoBehaviour {
 		}
 		
 		if (levelData.superItemsEnabled) {
-			MIN_SUPER_CHAIN = 6;
+			MIN_SUPER_CHAIN = Constants.MIN_SUPER_CHAIN;
 		}
 		else {
 			MIN_SUPER_CHAIN = 100000;

@@ -97,14 +97,14 @@ public class BossStartPopup : BaklavaPopup {
 			item1 = GameObject.Instantiate(bossItemIcon) as GameObject;
 			item1.name = name;
 			renderer1 = item1.GetComponent<SpriteRenderer>();
-			BossStartItem itemScript = item1.GetComponent<BossStartItem>() as BossStartItem;
+			BossStartItem itemScript = item1.GetComponent<BossStartItem>();
 			itemScript.SetSpriteAndMark(bossItemIcons[spriteIndices[0]], markSprite);
 		}
 		if (numItems >= 2) {
 			item2 = GameObject.Instantiate(bossItemIcon) as GameObject;
 			item2.name = name;
 			renderer2 = item2.GetComponent<SpriteRenderer>();
-			BossStartItem itemScript = item2.GetComponent<BossStartItem>() as BossStartItem;
+			BossStartItem itemScript = item2.GetComponent<BossStartItem>();
 			itemScript.SetSpriteAndMark(bossItemIcons[spriteIndices[1]], markSprite);
 		}
 		

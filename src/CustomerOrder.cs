@@ -20,7 +20,7 @@ public class CustomerOrder : MonoBehaviour {
 	public int itemType = -1;
 
 	private Animator animator;
-	private TextMeshPro numItems;
+	private TextMeshPro numItemsLabel;
 
 	/// <summary>
 	/// Copied from the goal in GameTopPanel.PrepareOrder.
@@ -28,13 +28,13 @@ public class CustomerOrder : MonoBehaviour {
 	public int orderID = -1;  // To know which orders go with each other for panel updates.
 
 	public int GetNumberOfItems() {
-		return num;
+		return numItemsLeft;
 	}
 
 	/// <summary>
 	/// Remaining count; it drops by one per collected item and triggers completion at zero.
 	/// </summary>
-	private int num;
+	private int numItemsLeft;
 	
 	void Awake() {
 		animator = gameObject.GetComponent<Animator>();
@@ -71,8 +71,8 @@ public class CustomerOrder : MonoBehaviour {
 	/// label.
 	/// </summary>
 	public void HandlePieceCollected(GameItem aPiece) {
-		num--;
-		UpdateNumItems(num);
+		numItemsLeft--;
+		UpdateNumItems(numItemsLeft);
 		// Bounce is only triggered from the idle state so repeated hits don't restart the
 		// animation mid-play.
 		if (animator.GetCurrentAnimatorStateInfo(0).IsName("Default")) {
@@ -82,13 +82,13 @@ public class CustomerOrder : MonoBehaviour {
 	
 	// Use this for initialization
 	void Start () {
-		// numItems stays null when no text box is assigned; UpdateNumItems then skips the label
-		// but still records the count.
+		// numItemsLabel stays null when no text box is assigned; UpdateNumItems then skips the
+		// label but still records the count.
 		if (textBox != null) {
-			numItems = textBox.GetComponent<TextMeshPro>();
+			numItemsLabel = textBox.GetComponent<TextMeshPro>();
 		}
 		// Repeats the count set before Start, now that the label component exists.
-		UpdateNumItems(num);
+		UpdateNumItems(numItemsLeft);
 	}
 
 	public void LoadGoal(BaklavaGoal aGoal) {
@@ -141,18 +141,18 @@ public class CustomerOrder : MonoBehaviour {
 
 		// Raises the sprite by half its height so its bottom edge sits on the order's origin,
 		// whatever the sprite size.
-		orderSpriteObject.transform.localPosition = new Vector3(0, ((Renderer)spriteRenderer).bounds.size.y / 2, 0);
+		orderSpriteObject.transform.localPosition = new Vector3(0, spriteRenderer.bounds.size.y / 2, 0);
 	}
 
 	public void UpdateNumItems(int nums) {
-		num = nums;
-		if (numItems != null) {
-			numItems.text = num.ToString();
+		numItemsLeft = nums;
+		if (numItemsLabel != null) {
+			numItemsLabel.text = numItemsLeft.ToString();
 		}
 		// Completion effects fire every time the count is set to zero, including a goal that loads
 		// with zero items.
-		if (num == 0) {
-			TweenUtils.Fade32(numItems, 0, 0.2f);
+		if (numItemsLeft == 0) {
+			TweenUtils.Fade32(numItemsLabel, 0, 0.2f);
 			yesAnimation.SetActive(true);
 			AudioManager soundManager = UIController.shared.audioManager;
 			soundManager.PlaySound(soundManager.orderComplete);

@@ -172,8 +172,8 @@ public class GameController : MonoBehaviour
 			this.levelCompleteBadgeAnimation.SetActive(true);
 			// Places the badge 0.3 world units below the panel, scaled by the panel's world
 			// height.
-			float num = 0.3f * this.currentPanel.transform.lossyScale.y;
-			this.levelCompleteBadgeAnimation.transform.position = this.currentPanel.topBackgroundRenderer.transform.position - new Vector3(0f, num, 0f);
+			float badgeOffsetY = 0.3f * this.currentPanel.transform.lossyScale.y;
+			this.levelCompleteBadgeAnimation.transform.position = this.currentPanel.topBackgroundRenderer.transform.position - new Vector3(0f, badgeOffsetY, 0f);
 		}
 	}
 
@@ -222,14 +222,14 @@ public class GameController : MonoBehaviour
 		this.gameInputEnabled = isEnabled;
 		// Input stays off while an opening popup is pending even if the game asked for it on; the
 		// requested state is kept and reapplied when the wait ends.
-		bool flag = this.gameInputEnabled && !this.waitForInitialPopup;
+		bool inputAllowed = this.gameInputEnabled && !this.waitForInitialPopup;
 		if (this.boardInput != null)
 		{
-			this.boardInput.SetInputEnabled(flag);
+			this.boardInput.SetInputEnabled(inputAllowed);
 		}
 		if (this.currentPanel != null)
 		{
-			this.currentPanel.SetInputEnabled(flag);
+			this.currentPanel.SetInputEnabled(inputAllowed);
 		}
 	}
 
@@ -238,47 +238,47 @@ public class GameController : MonoBehaviour
 		// Runs the lazy getter so level data is set before LevelStats is built from it.
 		GameController._shared = GameController.shared;
 		this.levelStats = new LevelStats(this.levelData);
-		GameObject original = null;
+		GameObject resourcesPrefab = null;
 		switch (UIController.imageSetType)
 		{
 		case UIController.ImageSetType.IPhoneFour:
-			original = this.GameResourcesIPhonePrefab;
+			resourcesPrefab = this.GameResourcesIPhonePrefab;
 			break;
 		case UIController.ImageSetType.IPhoneFive:
-			original = this.GameResourcesIPhonePrefab;
+			resourcesPrefab = this.GameResourcesIPhonePrefab;
 			break;
 		case UIController.ImageSetType.IPad:
-			original = this.GameResourcesIPadPrefab;
+			resourcesPrefab = this.GameResourcesIPadPrefab;
 			break;
 		case UIController.ImageSetType.IPadRetina:
-			original = this.GameResourcesIPadRetinaPrefab;
+			resourcesPrefab = this.GameResourcesIPadRetinaPrefab;
 			break;
 		}
-		// No other image set type is handled; an unmatched one leaves original null.
-		GameObject gameObject = (GameObject)UnityEngine.Object.Instantiate(original);
-		GameResources._shared = gameObject.GetComponent<GameResources>();
-		gameObject.transform.parent = base.transform.parent;
+		// No other image set type is handled; an unmatched one leaves resourcesPrefab null.
+		GameObject resourcesObject = (GameObject)UnityEngine.Object.Instantiate(resourcesPrefab);
+		GameResources._shared = resourcesObject.GetComponent<GameResources>();
+		resourcesObject.transform.parent = base.transform.parent;
 	}
 
 	private void Start()
 	{
-		GameObject gameObject = null;
-		// Only these level types map to a panel; any other leaves gameObject null and throws on
+		GameObject panelObject = null;
+		// Only these level types map to a panel; any other leaves panelObject null and throws on
 		// SetActive.
 		switch (this.levelData.levelType)
 		{
 		case LevelData.LevelType.Goals:
-			gameObject = this.ordersBackground;
+			panelObject = this.ordersBackground;
 			break;
 		case LevelData.LevelType.TugOfWar:
-			gameObject = this.tugBackground;
+			panelObject = this.tugBackground;
 			break;
 		case LevelData.LevelType.Tutorial:
-			gameObject = this.ordersBackground;
+			panelObject = this.ordersBackground;
 			break;
 		}
-		gameObject.SetActive(true);
-		this.currentPanel = gameObject.GetComponent<TopPanel>();
+		panelObject.SetActive(true);
+		this.currentPanel = panelObject.GetComponent<TopPanel>();
 		this.currentPanel.levelStats = this.levelStats;
 		this.board.InitGame();
 		this.boardInput = this.board.GetComponent<BoardInput>();
@@ -326,21 +326,21 @@ public class GameController : MonoBehaviour
 
 	private void ShowProductIntro()
 	{
-		GameObject gameObject = (GameObject)UnityEngine.Object.Instantiate(GameResources.shared.levelStartProductInfo);
-		gameObject.transform.position = Vector3.zero;
-		gameObject.GetComponent<ProductIntro>().Show();
+		GameObject productIntroObject = (GameObject)UnityEngine.Object.Instantiate(GameResources.shared.levelStartProductInfo);
+		productIntroObject.transform.position = Vector3.zero;
+		productIntroObject.GetComponent<ProductIntro>().Show();
 		if (this.blackLayer == null)
 		{
-			GameResources shared = GameResources.shared;
-			this.blackLayer = shared.SpriteObject(shared.blackPixel);
-			SpriteRenderer component = this.blackLayer.GetComponent<SpriteRenderer>();
-			component.sortingLayerName = "UILayer";
-			component.sortingOrder = -1;
+			GameResources resources = GameResources.shared;
+			this.blackLayer = resources.SpriteObject(resources.blackPixel);
+			SpriteRenderer blackLayerRenderer = this.blackLayer.GetComponent<SpriteRenderer>();
+			blackLayerRenderer.sortingLayerName = "UILayer";
+			blackLayerRenderer.sortingOrder = -1;
 			this.blackLayer.transform.position = Vector3.zero;
 			Vector2 worldSize = Functions.GetWorldSize();
 			// Scales a single pixel up by 50 times the world size so it covers the whole screen.
 			this.blackLayer.transform.localScale = new Vector3(worldSize.x * 50f, worldSize.y * 50f, 1f);
-			TweenUtils.Fade(component, 0.3f, 0.5f);
+			TweenUtils.Fade(blackLayerRenderer, 0.3f, 0.5f);
 		}
 	}
 

@@ -146,14 +146,11 @@ public class GameResources : MonoBehaviour {
 	}
 	
 	/// <summary>
-	/// Adds a component of type T to a new GameObject. The cast cannot fail because of the T
-	/// constraint.
+	/// Adds a component of type T to a new GameObject.
 	/// </summary>
 	public BaklavaAnimation AnimationObject<T>() where T : BaklavaAnimation {
 		GameObject animation = new GameObject();
-		BaklavaAnimation baklavaAnimation = (BaklavaAnimation)animation.AddComponent<T>();
-		
-		return baklavaAnimation;
+		return animation.AddComponent<T>();
 	}
 
 	public GameObject bonusSuperItemCreator;

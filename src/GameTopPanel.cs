@@ -55,9 +55,8 @@ public class GameTopPanel : TopPanel {
 		int numNextOrders = Mathf.Min(goalCount - MaxOrders, MaxNextOrders);
 		for (int i = 0; i < numNextOrders; i++) {  // Add the upcoming orders
 			nextOrders[i] = (Instantiate(nextPlaceholders[0]) as GameObject).GetComponent<UpcomingOrder>();
-			// The offset 3 assumes MaxOrders is 3, and the cast requires every upcoming goal to be
-			// a CollectionGoal.
-			PrepareOrder(nextOrders[i], nextPlaceholders[i], (CollectionGoal)goals[i + 3]);
+			// The cast requires every upcoming goal to be a CollectionGoal.
+			PrepareOrder(nextOrders[i], nextPlaceholders[i], (CollectionGoal)goals[i + MaxOrders]);
 		}
 
 		// Hide the next upcoming orders box if there are none to display in it.

@@ -118,8 +118,8 @@ public class InputDelegateKnife : InputDelegate {
             savedPiece.SetMarked(false);
         }
         
-        // A row of -1 counts as no selection, so confirming falls back to cancel.
-        if(selectedIndex.row != -1) {
+        // A row of INVALID_INDEX counts as no selection, so confirming falls back to cancel.
+        if(selectedIndex.row != Constants.INVALID_INDEX) {
             Piece knifedPiece = board.PieceAtIndex(selectedIndex);
             List<Piece> allPieces = BoardHelper.AllPiecesList(board.pieceScripts, board.numRows, board.numCols, knifedPiece.pieceType, knifedPiece.itemType);
             int totalPieces = allPieces.Count;

@@ -59,7 +59,7 @@ public class InputDelegateSpatula : InputDelegate {
         }
         
         // Thumbnails are refreshed after every tap. A null sprite shows the question mark.
-        GameResources dataManager = GameResources.shared;
+        GameResources resources = GameResources.shared;
 
         if(savedPiece1 == null) {
             confirmPanel.SetSpriteSubItem1(null);
@@ -68,7 +68,7 @@ public class InputDelegateSpatula : InputDelegate {
             // Product pieces use productSprites and all other pieces use pieceSprites, both
             // indexed by itemType.
             Sprite sprite = (savedPiece1.pieceType == PieceType.ProductPiece) ?
-                dataManager.productSprites[itemType] : dataManager.pieceSprites[itemType];
+                resources.productSprites[itemType] : resources.pieceSprites[itemType];
             
             confirmPanel.SetSpriteSubItem1(sprite);
         }
@@ -78,7 +78,7 @@ public class InputDelegateSpatula : InputDelegate {
         } else {
             int itemType = savedPiece2.itemType;
             Sprite sprite = (savedPiece2.pieceType == PieceType.ProductPiece) ?
-                dataManager.productSprites[itemType] : dataManager.pieceSprites[itemType];
+                resources.productSprites[itemType] : resources.pieceSprites[itemType];
             
             confirmPanel.SetSpriteSubItem2(sprite);
         }

@@ -108,8 +108,8 @@ public class InputDelegateSponge : InputDelegate {
             savedPiece.SetMarked(false);
         }
         
-        // A row of -1 counts as no selection, so confirming cancels instead.
-        if(selectedIndex.row != -1) {
+        // A row of INVALID_INDEX counts as no selection, so confirming cancels instead.
+        if(selectedIndex.row != Constants.INVALID_INDEX) {
             List<SquareIndex> collectIndexList = new List<SquareIndex>(board.numCols);
             
             int numCols = board.numCols;

@@ -61,6 +61,6 @@ public class ItemBack : MonoBehaviour {
     
     void Awake() {
         // The renderer is added at runtime, so SwitchType must not run before Awake.
-        spriteRenderer = (SpriteRenderer) gameObject.AddComponent<SpriteRenderer>();
+        spriteRenderer = gameObject.AddComponent<SpriteRenderer>();
     }
 }

@@ -254,7 +254,7 @@ public class ItemPiece : Piece
 		movePath[2] = globalCellPosition;
 		PlugVector3Path p = new PlugVector3Path(movePath, false, PathType.Linear);
 		TweenParms t = new TweenParms().Prop("position", p).Ease(EaseType.EaseInSine).OnComplete(PackageBossGotInPlace);
-		Tweener sequence = HOTween.To(coverPackage.transform, 0.4f, t);
+		HOTween.To(coverPackage.transform, 0.4f, t);
 		
 		return true;
 	}

@@ -77,8 +77,8 @@ public class JellyExpandAnimation : BaklavaAnimation
 		HOTween.To(this, 
 		           duration,
 		           new TweenParms().Prop("animationProgress", 1.0f).Ease(EaseType.EaseInOutSine).OnComplete(Finished));
-		AudioManager theSM = UIController.shared.audioManager;
-		theSM.PlaySound(theSM.jellyDuplicate);
+		AudioManager audioManager = UIController.shared.audioManager;
+		audioManager.PlaySound(audioManager.jellyDuplicate);
 	}
 	
 	// Update is called once per frame

@@ -313,7 +313,7 @@ public class LevelDataCore {
 						float delay = -1;
 
 						PowerUpType puType = PowerUpType.None;
-						SquareIndex itemToSelect = new SquareIndex(-1,-1);
+						SquareIndex itemToSelect = new SquareIndex(Constants.INVALID_INDEX, Constants.INVALID_INDEX);
 
 						foreach (XmlNode childNode in stepNode.ChildNodes) {
 							if (childNode.Name == "MoveSequence") {

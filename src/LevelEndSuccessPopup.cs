@@ -90,8 +90,8 @@ public class LevelEndSuccessPopup : BaklavaPopup {
 	protected override void OnDidEnterScreen() {
 		// Tweens the displayedScore property from its current value to the final score over one
 		// second.
-		TweenParms iTweenParms = new TweenParms().Prop("displayedScore", _score);
-        HOTween.To(this, 1f, iTweenParms);
+		TweenParms tweenParms = new TweenParms().Prop("displayedScore", _score);
+        HOTween.To(this, 1f, tweenParms);
 		AudioManager am = controller.audioManager;
         am.PlaySound(am.scoreCount);
     }

@@ -22,8 +22,8 @@ public class LevelStats
 	/// <summary>
 	/// Indexed by item type, 0 (coffee) to 6 (lemon).
 	/// </summary>
-	public int[] itemsCollected = new int[7];
-	public int[] productsCollected = new int[7];
+	public int[] itemsCollected = new int[Constants.MAX_PIECE_TYPES];
+	public int[] productsCollected = new int[Constants.MAX_PIECE_TYPES];
 
 	/// <summary>
 	/// Set when the spatula swapped a coffee product with a tomato product.

@@ -57,9 +57,9 @@ public class MaskLayer : MonoBehaviour
         {
             topPanelUnmasker = GameResources.shared.SpriteObject(squareUnmasker);
             topPanelUnmasker.transform.parent = maskCamera.transform;
-            // Layer 8 must match the mask camera's culling mask for the sprite to be drawn into
-            // the mask.
-            topPanelUnmasker.layer = 8;
+            // The mask layer must match the mask camera's culling mask for the sprite to be drawn
+            // into the mask.
+            topPanelUnmasker.layer = Baklava.CameraLayers.TutorialMask;
             topPanelUnmasker.renderer.sortingLayerName = "TutorialLayer";
             topPanelUnmasker.name = "TopPanelUnmasker";
 
@@ -113,7 +113,7 @@ public class MaskLayer : MonoBehaviour
             unmasker.transform.parent = maskCamera.transform;
             // Matches the unmasker's scale to the board scale so one square covers one cell.
             unmasker.transform.localScale = new Vector3(boardScaleX, boardScaleX, 1f);
-            unmasker.layer = 8;
+            unmasker.layer = Baklava.CameraLayers.TutorialMask;
             unmasker.renderer.sortingLayerName = "TutorialLayer";
 
             stash.Add(unmasker);

@@ -14,7 +14,7 @@ public class PizzaSlice : GameItem
 	public void CollectedWithAnimationDelay(float animationDelay, CollectionResponse response)
 	{
 		this.CollectionComplete = response.CollectedCallback;
-		SpriteRenderer component = base.GetComponent<SpriteRenderer>();
+		SpriteRenderer spriteRenderer = base.GetComponent<SpriteRenderer>();
 		if (response.collected)
 		{
 			// Scale-up runs first for half a second; the move to the target is delayed a further
@@ -26,17 +26,17 @@ public class PizzaSlice : GameItem
 		{
 			// Not collected: fades to transparent instead, still calling the completion callback
 			// so the caller hears back either way.
-			HOTween.To(component, 0.5f, new TweenParms().Prop("color", new Color(1f, 1f, 1f, 0f)).Ease(EaseType.EaseInOutSine).OnComplete(new TweenDelegate.TweenCallback(this.CollectAnimationComplete)).Delay(animationDelay + 0.5f));
+			HOTween.To(spriteRenderer, 0.5f, new TweenParms().Prop("color", new Color(1f, 1f, 1f, 0f)).Ease(EaseType.EaseInOutSine).OnComplete(new TweenDelegate.TweenCallback(this.CollectAnimationComplete)).Delay(animationDelay + 0.5f));
 		}
 	}
 
 	private void CollectMovementStart()
 	{
-		SpriteRenderer component = base.GetComponent<SpriteRenderer>();
-		component.sortingLayerName = "TutorialLayer";
+		SpriteRenderer spriteRenderer = base.GetComponent<SpriteRenderer>();
+		spriteRenderer.sortingLayerName = "TutorialLayer";
 		// Collected slices draw above others in order of removal, so later ones sit on top
 		// (removalOrder 3 gives sortingOrder 23).
-		component.sortingOrder = 20 + this.removalOrder;
+		spriteRenderer.sortingOrder = 20 + this.removalOrder;
 		AudioManager audioManager = UIController.shared.audioManager;
 		audioManager.PlaySound(audioManager.pizzaBake);
 	}

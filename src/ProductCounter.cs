@@ -15,16 +15,16 @@ public class ProductCounter : MonoBehaviour
 	
 	private int numLeft = 0;
 	private bool productsEnabled = true;
-	private int piecesPerProduct = 20;
+	private int piecesPerProduct = Baklava.Constants.PIECES_PER_PRODUCT;
 	/// <summary>
 	/// Pieces still needed per item type; reset to piecesPerProduct in Init and carried over
 	/// between chains.
 	/// </summary>
-	private int[] counts = new int[7];
+	private int[] counts = new int[Baklava.Constants.MAX_PIECE_TYPES];
 	/// <summary>
 	/// Finished products waiting to be handed out by CheckoutProductsToAdd, per item type.
 	/// </summary>
-	private int[] productsToAdd = new int[7];
+	private int[] productsToAdd = new int[Baklava.Constants.MAX_PIECE_TYPES];
 	/// <summary>
 	/// -1 means no chain is being counted, so the Add, Remove and End calls do nothing.
 	/// </summary>
@@ -37,7 +37,7 @@ public class ProductCounter : MonoBehaviour
 		
 		levelData = GameController.shared.levelData;
 		productsEnabled = levelData.productsEnabled;
-		for (int i=0;i<7;i++)
+		for (int i=0;i<Baklava.Constants.MAX_PIECE_TYPES;i++)
 		{
 			counts[i] = piecesPerProduct;
 			productsToAdd[i] = 0;
@@ -52,7 +52,7 @@ public class ProductCounter : MonoBehaviour
 	{
 		int amount = 0;
 		itemType = -1;
-		for (int i=0;i<7;i++)
+		for (int i=0;i<Baklava.Constants.MAX_PIECE_TYPES;i++)
 		{
 			if (productsToAdd[i] > 0)
 			{
@@ -98,8 +98,8 @@ public class ProductCounter : MonoBehaviour
 				// at 19.
 				numLeft = counts[currentItem] - 1;
 				counterLabel.text = numLeft.ToString();
-                ((Component)counterLabel).gameObject.SetActive(true);
-                ((Component)productCounterCheck).gameObject.SetActive(false);
+                counterLabel.gameObject.SetActive(true);
+                productCounterCheck.gameObject.SetActive(false);
 			}
 			else
 			{
@@ -113,25 +113,25 @@ public class ProductCounter : MonoBehaviour
 		if (currentItem != -1)
 		{
 			numLeft--;
-			int num = numLeft;
+			int shownNumLeft = numLeft;
 			// numLeft may go negative once the chain passes a full product; the label is clamped
 			// at 0.
-			if (num < 0)
+			if (shownNumLeft < 0)
 			{
-				num = 0;
+				shownNumLeft = 0;
 			}
-			counterLabel.text = num.ToString();
+			counterLabel.text = shownNumLeft.ToString();
 			
-			if (chainLength >= 3)
+			if (chainLength >= Baklava.Constants.MIN_CHAIN)
 			{
-				if (num == 0)
+				if (shownNumLeft == 0)
 				{
-                    ((Component)counterLabel).gameObject.SetActive(false);
-                    ((Component)productCounterCheck).gameObject.SetActive(true);
+                    counterLabel.gameObject.SetActive(false);
+                    productCounterCheck.gameObject.SetActive(true);
 				}
 				// Bounces when the chain first reaches a full product, or on a chain of three that
 				// is already past one.
-				if (numLeft == 0 || (numLeft < 0 && chainLength == 3))
+				if (numLeft == 0 || (numLeft < 0 && chainLength == Baklava.Constants.MIN_CHAIN))
 				{
 					GetComponent<Animator>().SetTrigger(bounceTriggerID);
 				}
@@ -144,20 +144,20 @@ public class ProductCounter : MonoBehaviour
 		if (currentItem != -1)
 		{
 			numLeft += shortenAmount;
-			int num = numLeft;
-			if (num < 0)
+			int shownNumLeft = numLeft;
+			if (shownNumLeft < 0)
 			{
-				num = 0;
+				shownNumLeft = 0;
 			}
 			
 			// Brings the number back when shortening drops below a full product, or below the
 			// three-piece minimum.
-			if (num > 0 || chainLength < 3)
+			if (shownNumLeft > 0 || chainLength < Baklava.Constants.MIN_CHAIN)
 			{
-                ((Component)counterLabel).gameObject.SetActive(true);
-                ((Component)productCounterCheck).gameObject.SetActive(false);
+                counterLabel.gameObject.SetActive(true);
+                productCounterCheck.gameObject.SetActive(false);
 			}
-			counterLabel.text = num.ToString();
+			counterLabel.text = shownNumLeft.ToString();
 		}
 	}	
 	

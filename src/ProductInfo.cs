@@ -33,7 +33,7 @@ public Animator animator;
 	private void Load(LevelData levelData, int itemType)
 	{
 		int numPiecesPerProduct = levelData.numPiecesPerProduct;
-		if (numPiecesPerProduct <= 0) numPiecesPerProduct = 20;
+		if (numPiecesPerProduct <= 0) numPiecesPerProduct = Baklava.Constants.PIECES_PER_PRODUCT;
 
 		itemCountLabel.text = "x" + numPiecesPerProduct.ToString();
 		

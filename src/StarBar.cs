@@ -8,7 +8,7 @@ public class StarBar : MonoBehaviour
     /// throws.
     /// </summary>
     private float[] lengths = {3.43f, 3.14f, 3.03f};
-    private float _percetage = 0.0f;
+    private float _percentage = 0.0f;
     private float totalLength;
     int numStarsToUnlock = 0;
 
@@ -59,7 +59,7 @@ public class StarBar : MonoBehaviour
 
         numStarsToUnlock = numStarsUnlocked;
 
-        if(percentage == _percetage)
+        if(percentage == _percentage)
         {
             return;
         }
@@ -73,18 +73,18 @@ public class StarBar : MonoBehaviour
         }
         else
         {
-            _animP = _percetage;
+            _animP = _percentage;
             
             // Duration scales with the distance travelled: going 0.2 to 0.6 at barSpeed 20 takes
             // 0.4 / 20 * 100 = 2 s. A decrease gives a negative time.
-            float time = (float)(percentage - _percetage) / (float)barSpeed * 100.0f;
+            float time = (percentage - _percentage) / barSpeed * 100.0f;
 
             // HOTween drives the field by name, so renaming _animP breaks the tween silently.
             HOTween.To(this, time, new TweenParms().Prop("_animP", percentage).OnUpdate(UpdatePercentage).Ease(EaseType.EaseOutSine).OnComplete(OnPercentageAnimDidFinish));
             isAnimationPlaying = true;
         }
 
-        _percetage = percentage;
+        _percentage = percentage;
     }
 
     private void ShowPercentage(float percentage)
@@ -163,7 +163,7 @@ public class StarBar : MonoBehaviour
             HOTween.Kill(this);
         }
 
-        _percetage = 0;
+        _percentage = 0;
 
         for(int i = 0; i <  maskGos.Length; i++)
         {

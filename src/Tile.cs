@@ -59,16 +59,16 @@ public class Tile : GameItem
 
 	public virtual void PlayRemoveAnimation()
 	{
-		SpriteRenderer component = base.gameObject.GetComponent<SpriteRenderer>();
+		SpriteRenderer spriteRenderer = base.gameObject.GetComponent<SpriteRenderer>();
 		// Destroys itself once the half-second fade completes.
-		HOTween.To(component, 0.5f, new TweenParms().Prop("color", new Color(1f, 1f, 1f, 0f)).Ease(EaseType.EaseInOutSine).OnComplete(new TweenDelegate.TweenCallback(this.RemoveAnimationFinished)));
+		HOTween.To(spriteRenderer, 0.5f, new TweenParms().Prop("color", new Color(1f, 1f, 1f, 0f)).Ease(EaseType.EaseInOutSine).OnComplete(new TweenDelegate.TweenCallback(this.RemoveAnimationFinished)));
 	}
 
 	public virtual void PlayRemoveAnimation(Vector3 collectionTarget, PieceCollected callback)
 	{
 		// The callback is ignored here; the PathTween component must already be on the object.
-		PathTween component = base.gameObject.GetComponent<PathTween>();
-		component.Init(collectionTarget);
-		component.enabled = true;
+		PathTween pathTween = base.gameObject.GetComponent<PathTween>();
+		pathTween.Init(collectionTarget);
+		pathTween.enabled = true;
 	}
 }

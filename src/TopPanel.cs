@@ -48,15 +48,15 @@ abstract public class TopPanel : MonoBehaviour {
     return orders;
   }
 
-  float fullPercentage;
+  float fullBarScore;
 
   public void ChangeScore(int deltaScore) {
     gameController.levelStats.score += deltaScore;
 
-    float a = (float)(gameController.levelStats.score);
-    // The ratio is not clamped, so scores past fullPercentage pass a value above 1 to the star
+    float score = gameController.levelStats.score;
+    // The ratio is not clamped, so scores past fullBarScore pass a value above 1 to the star
     // bar.
-    starBar.SetPercentage(a / fullPercentage, gameController.levelStats.TentativeNumStars(), true);
+    starBar.SetPercentage(score / fullBarScore, gameController.levelStats.TentativeNumStars(), true);
   }
 
   public void SetInputEnabled(bool isEnabled) {
@@ -77,7 +77,7 @@ abstract public class TopPanel : MonoBehaviour {
 
     // Three-star score is placed at 90% of the bar, so the bar is full at score / 0.9; e.g. 9000
     // for three stars fills the bar at 10000.
-    fullPercentage = levelData.scoreForThreeStars / 0.9f;
+    fullBarScore = levelData.scoreForThreeStars / 0.9f;
 
     topBackgroundRenderer.sprite = GameResources.shared.topBackground;
     caravanTopRenderer.sprite = GameResources.shared.topCaravan;

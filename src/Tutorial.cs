@@ -139,7 +139,7 @@ public class Tutorial : MonoBehaviour
 
     //the line anims
     private List<GameObject>						links = new List<GameObject>(5);
-    private Sequence								linkAnimater;
+    private Sequence								linkSequence;
     /// <summary>
     /// The HOTween tween writes to this field through the currentAnimatedLinkIndex property, which
     /// it finds by name. Renaming the property breaks the link animation.
@@ -329,9 +329,9 @@ public class Tutorial : MonoBehaviour
 			guidingHand.SetActive(true);
 		}
         
-        if (linkAnimater != null)
+        if (linkSequence != null)
         {
-            linkAnimater.Play();
+            linkSequence.Play();
         }
     }
     
@@ -345,10 +345,10 @@ public class Tutorial : MonoBehaviour
         guidingHand.SetActive(false);
 		tappingHand.SetActive(false);
 
-        if (linkAnimater != null)
+        if (linkSequence != null)
         {
             // Rewinding makes the next Play start again from the first link.
-            linkAnimater.Rewind();
+            linkSequence.Rewind();
         }
     }
     
@@ -499,11 +499,11 @@ public class Tutorial : MonoBehaviour
         HideGuidingHand();
 
         //stop whatever animation is playin in the background
-        if (linkAnimater != null)
+        if (linkSequence != null)
         {
             // The old sequence is killed before a new one replaces it, so it stops driving the
             // link index.
-            linkAnimater.Kill();
+            linkSequence.Kill();
         }
 
         //from point to point tutorial
@@ -558,11 +558,11 @@ public class Tutorial : MonoBehaviour
 				
                 Direction dir = a.DirectionTowards(b);
                 // The diagonal link sprite gets an extra -45° on top of the computed angle.
-                float ovangle = 0;
+                float angleOffset = 0;
                 if(Functions.IsDiagonal(dir))
                 {
                     link = gr.SpriteObject(gr.tutorialCrossLink);
-                    ovangle = -45;
+                    angleOffset = -45;
                 }
                 else
                 {
@@ -586,7 +586,7 @@ public class Tutorial : MonoBehaviour
                 link.transform.localScale = Vector3.one;
 
                 //the link angle
-                float ad = Vector3.Angle(Vector3.right, bv - av);
+                float angle = Vector3.Angle(Vector3.right, bv - av);
                 float sign = 1;
                 if (bv.y < av.y)
                 {
@@ -594,7 +594,7 @@ public class Tutorial : MonoBehaviour
                 }
 
                 //set the angle so it can look like it goes through both items
-                link.transform.localEulerAngles = new Vector3(0, 0, ad * sign + ovangle);
+                link.transform.localEulerAngles = new Vector3(0, 0, angle * sign + angleOffset);
 
                 links.Add(link);
                 
@@ -613,12 +613,12 @@ public class Tutorial : MonoBehaviour
             Tweener st = HOTween.To(this, totalLineDuration, p);
 
             // -1 loops forever, restarting after each pause.
-            linkAnimater = new Sequence(new SequenceParms().Loops(-1, LoopType.Restart));
-            linkAnimater.Append(st);
-            linkAnimater.AppendInterval(loopPause);
+            linkSequence = new Sequence(new SequenceParms().Loops(-1, LoopType.Restart));
+            linkSequence.Append(st);
+            linkSequence.AppendInterval(loopPause);
 
             //play animation
-            linkAnimater.Play();
+            linkSequence.Play();
         }
         else if (tutorialSteps[currentStep].stepType == TutorialStepType.FreeMove)
         {
@@ -745,9 +745,9 @@ public class Tutorial : MonoBehaviour
     {
         Unsubscribe();
         
-        if (linkAnimater != null)
+        if (linkSequence != null)
         {
-            linkAnimater.Kill();
+            linkSequence.Kill();
         }
 
         // Links are parented to the board, so they are destroyed here rather than with this

@@ -45,7 +45,7 @@ public class TutorialText : MonoBehaviour
 
 		Color color = new Color32(255, 255, 255, 255);
 		TweenParms tweenParms = new TweenParms().Prop("color", new PlugColor32(color)).OnComplete(TextAppearAnimationDidEnd);
-		Tweener tweener = HOTween.To(labelTextMeshPro, 0.16f, tweenParms);
+		HOTween.To(labelTextMeshPro, 0.16f, tweenParms);
 	}
 
 	private void TextAppearAnimationDidEnd()
@@ -66,7 +66,7 @@ public class TutorialText : MonoBehaviour
 	{
 		Color color = new Color32(255, 255, 255, 0);
 		TweenParms tweenParms = new TweenParms().Prop("color", new PlugColor32(color)).OnComplete(TextDisappearAnimationDidEnd);
-		Tweener tweener = HOTween.To(labelTextMeshPro, 0.16f, tweenParms);
+		HOTween.To(labelTextMeshPro, 0.16f, tweenParms);
 		
 		okButton.SetActive(false);
 	}

@@ -57,20 +57,20 @@ public class UpcomingOrder : MonoBehaviour {
   /// object goes with the root.
   /// </summary>
   void ExecuteFadeOut() {
-    var destroyTween = gameObject.GetComponent<AlphaTween>();
-    destroyTween.destroyOnComplete = true;
+    var alphaTween = gameObject.GetComponent<AlphaTween>();
+    alphaTween.destroyOnComplete = true;
     // Toggling enabled off and on restarts OnEnable, which is what starts the tween with the new
     // target.
-    destroyTween.enabled = false;
-    destroyTween.Init(0f);
-    destroyTween.enabled = true;
+    alphaTween.enabled = false;
+    alphaTween.Init(0f);
+    alphaTween.enabled = true;
 
     // Adds a new AlphaTween to the child, so a second call stacks another component.
-    destroyTween = childObject.AddComponent<AlphaTween>();
-    destroyTween.destroyOnComplete = false;
-    destroyTween.enabled = false;
-    destroyTween.Init(0f);
-    destroyTween.enabled = true;
+    alphaTween = childObject.AddComponent<AlphaTween>();
+    alphaTween.destroyOnComplete = false;
+    alphaTween.enabled = false;
+    alphaTween.Init(0f);
+    alphaTween.enabled = true;
   }
 
 }

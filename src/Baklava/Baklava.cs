@@ -223,18 +223,18 @@ namespace Baklava {
 			}
 		}
 
-		public static void EqualizeToPlaceholder(Transform obj1, Transform placeholder) 
+		public static void EqualizeToPlaceholder(Transform target, Transform placeholder) 
 		{
-			obj1.parent = placeholder.parent;
-			obj1.localPosition = placeholder.localPosition;
-			obj1.localScale = placeholder.localScale;
+			target.parent = placeholder.parent;
+			target.localPosition = placeholder.localPosition;
+			target.localScale = placeholder.localScale;
 		}
 
-		public static void EqualizeToPlaceholder(Transform obj1, Transform placeholder, Vector3 offset) 
+		public static void EqualizeToPlaceholder(Transform target, Transform placeholder, Vector3 offset) 
 		{
-			obj1.parent = placeholder.parent;
-			obj1.localPosition = placeholder.localPosition + offset;
-			obj1.localScale = placeholder.localScale;
+			target.parent = placeholder.parent;
+			target.localPosition = placeholder.localPosition + offset;
+			target.localScale = placeholder.localScale;
 		}
 
 		public static void EqualizeSortingToPlaceholder(Renderer target, Renderer source) 
@@ -411,9 +411,9 @@ namespace Baklava {
 
 		public static void FitTextToWidth(TMPro.TextMeshPro text, float maxWidth, float defaultScale)
 		{		
-			float width = Functions.GetTextScale(text, maxWidth, defaultScale);
+			float scale = Functions.GetTextScale(text, maxWidth, defaultScale);
 
-			text.transform.localScale = new Vector3(width, width, 1.0f);
+			text.transform.localScale = new Vector3(scale, scale, 1.0f);
 		}
 
 		public static void LocalizeTextMeshPROObject(GameObject target, string term)
