@@ -199,12 +199,12 @@ public class AudioManager : MonoBehaviour {
 		// Don't respond to changes in other audio managers. only the uicontroller's
 		if (UIController.shared.audioManager == this) {
 			switch (sceneID) {
-			case 3: // Game
-			case 4: // Story Level
+			case Baklava.Scenes.Game:
+			case Baklava.Scenes.Intro: // Story Level
 				StartGameMusic();
 				break;
-			case 2: // Map Screen
-			case 1: // Main Menu
+			case Baklava.Scenes.Map:
+			case Baklava.Scenes.Entry: // Main Menu
 				StartMenuMusic();
 				break;
 			}

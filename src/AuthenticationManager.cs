@@ -217,13 +217,13 @@ public class AuthenticationManager : MonoBehaviour {
 	}
 	
 	private void GSFacebookAuthenticatedWithResponse(GSTypedResponse response) {
-		bool newUser = UserData.current.HandlePossibleUserChangeAfterFacebookAuth(response);
+		UserData.current.HandlePossibleUserChangeAfterFacebookAuth(response);
 		
 		NotifyAuthenticated();
 	}
 	
 	private void GSDeviceAuthenticatedWithResponse(GSTypedResponse response) {
-		bool newUser = UserData.current.HandlePossibleUserChangeAfterDeviceAuth(response);
+		UserData.current.HandlePossibleUserChangeAfterDeviceAuth(response);
 		
 		NotifyAuthenticated();
 	}

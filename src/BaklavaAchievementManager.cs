@@ -49,8 +49,8 @@ public class BaklavaAchievementManager {
 		private int doubleTortillasCollected;
 		private int ordersCompleted;
 		private int retryCount; // number of times that achievements needed to be resent because of lack of connection
-		private int[] itemsCollected = new int[7];
-		private int[] productsCollected = new int[7];
+		private int[] itemsCollected = new int[Baklava.Constants.MAX_PIECE_TYPES];
+		private int[] productsCollected = new int[Baklava.Constants.MAX_PIECE_TYPES];
 		
 		private Dictionary<string, int> sent = new Dictionary<string, int>(5); // contains achievements that have been reported successfully (only stores achievement id)
 		private Dictionary<string, int> achievedButUnsent = new Dictionary<string, int>(5); // contains achievements that the player has won but havent been reported yet
@@ -238,7 +238,7 @@ public class BaklavaAchievementManager {
 		// update achievements based on this level data
 		public void ProcessLevelStats(LevelStats stats) {
 			// item counts
-			for (int i = 0; i < 7; ++i) {
+			for (int i = 0; i < Baklava.Constants.MAX_PIECE_TYPES; ++i) {
 				// Assumes both stats arrays have at least 7 entries; a shorter array throws
 				// IndexOutOfRangeException here.
 				itemsCollected[i] += stats.itemsCollected[i];
@@ -383,10 +383,10 @@ public class BaklavaAchievementManager {
 			}
 
 			// Level achievements
-			int levelIndex = stats.levelData.levelIndex + 1;
-			if (levelIndex == 15) {
+			int levelNumber = stats.levelData.levelIndex + 1;
+			if (levelNumber == 15) {
 				ReportAchievement("CgkI7oi2nPIFEAIQJg");
-			} else if (levelIndex == 33 && stats.stars == 3) {
+			} else if (levelNumber == 33 && stats.stars == 3) {
 				ReportAchievement("CgkI7oi2nPIFEAIQMg");
 			}
 

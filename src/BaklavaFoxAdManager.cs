@@ -203,9 +203,8 @@ public class BaklavaFoxAdManager
 		MonoSingleton<Flurry>.Instance.LogEvent("IAP Purchase", eventParameters);
 	}
 	
-	public static void CanAskForReview()
+	public static void AskForReview()
 	{
-		string rateApp = "YOUR_APP_STORE_ID";
 		EtceteraAndroid.askForReview(10, 48, 48, I2.Loc.LocalizationManager.GetTermTranslation("MISC/ENJOYING_STF", false), I2.Loc.LocalizationManager.GetTermTranslation("MISC/PLEASE_RATE", false), false);
 	}
 	

@@ -14,7 +14,7 @@ public class DownloadObbExample : MonoBehaviour {
 				Debug.LogWarning("GooglePlay-Expansion path not available");
 			}else{
 				string mainPath = GooglePlayDownloader.GetMainOBBPath(expPath);
-				string patchPath = GooglePlayDownloader.GetPatchOBBPath(expPath);
+				GooglePlayDownloader.GetPatchOBBPath(expPath);
 				if (mainPath == null) {
 					Debug.LogWarning("Fetching OBB");
 					GooglePlayDownloader.FetchOBB();

@@ -13,7 +13,7 @@ public class EventManager : MonoBehaviour
 	/// </summary>
 	public delegate void TutorialStateChange(Tutorial tutorial);
 
-	public delegate void TutorialStateChangeInt(int i);
+	public delegate void TutorialStateChangeInt(int sequenceID);
 
 	public delegate void PopupEvent(BaklavaPopup popup);
 
@@ -21,7 +21,7 @@ public class EventManager : MonoBehaviour
 
 	public delegate void GameStateChange();
 
-	public delegate void GameStateChangeInt(int n);
+	public delegate void GameStateChangeInt(int chainLength);
 
 	public delegate void GoalCompleteEvent(BaklavaGoal goal);
 

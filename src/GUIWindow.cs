@@ -22,8 +22,6 @@ public class GUIWindow : MonoBehaviour
 	{
 		//In case we want to allow GUI drawing to be controlled by touch
 		if( showGUIWindow == true ){
-			float screen_width = Screen.width;
-			float screen_height = Screen.height;
 			//Make a scalable window rect which moves to the center of the screen. 
 			windowRect = new Rect(0.2f*Screen.width,0.1f*Screen.width,0.6f*Screen.width,0.6f*Screen.width);
 			//Register the window. Notice the 3rd parameter is the function name.

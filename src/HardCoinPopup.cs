@@ -69,7 +69,7 @@ public class HardCoinPopup : BaklavaPopup {
 	/// The result is not used; closing waits for OnHardCoinPurchased.
 	/// </summary>
 	void OnPurchaseButtonPressed(int storeItemIndex) {
-		bool didMakeIAP = UserData.current.MakeIAP(storeItems[storeItemIndex].unibillId);
+		UserData.current.MakeIAP(storeItems[storeItemIndex].unibillId);
 	}
 	
 	void OnHardCoinPurchased() {

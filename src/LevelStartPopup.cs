@@ -205,14 +205,14 @@ public class LevelStartPopup : BaklavaPopup
                 // e.g. widths 80 and 100 put left at x-80 and right at x+70.
                 float leftTargetPosX = centerPositionX -  (rightSprite.bounds.size.x + padding) / 2.0f;
                 float rightTargetPosX = centerPositionX + (leftSprite.bounds.size.x + padding) / 2.0f;
-                float topTargetPosY = centerPositionY + (leftSprite.bounds.size.y) / 2.0f;
-                float bottomTargetPosY = centerPositionY + (rightSprite.bounds.size.y) / 2.0f;
+                float leftTargetPosY = centerPositionY + (leftSprite.bounds.size.y) / 2.0f;
+                float rightTargetPosY = centerPositionY + (rightSprite.bounds.size.y) / 2.0f;
                 float centerZPos = levelTypeSprite.transform.localPosition.z;
 
                 // The z offsets of +0.25 and -0.25 split the two images in depth where they
                 // overlap.
-                leftObject.transform.localPosition = new Vector3(leftTargetPosX, topTargetPosY, centerZPos + 0.25f);
-                rightObject.transform.localPosition = new Vector3(rightTargetPosX, bottomTargetPosY, centerZPos - 0.25f);
+                leftObject.transform.localPosition = new Vector3(leftTargetPosX, leftTargetPosY, centerZPos + 0.25f);
+                rightObject.transform.localPosition = new Vector3(rightTargetPosX, rightTargetPosY, centerZPos - 0.25f);
 
                 // The placeholder is hidden because the two new images replace it.
                 levelTypeSprite.gameObject.SetActive(false);

@@ -323,7 +323,7 @@ public class Map : MonoBehaviour
 		
 		// Converts screen pixels per second into world units per second, using the full camera
 		// height.
-		scrollSpeed = orthoSize2 * (GetAvarageDeltaPos() / Screen.height);
+		scrollSpeed = orthoSize2 * (GetAverageDeltaPos() / Screen.height);
 		if(scrollSpeed > scrollMaxSpeed)
 		{
 			scrollSpeed = scrollMaxSpeed;
@@ -391,7 +391,7 @@ public class Map : MonoBehaviour
 			dragDeltaPos[i] = 0;
 		}
 	}
-	private float GetAvarageDeltaPos()
+	private float GetAverageDeltaPos()
 	{
 		float sum = 0;
 		int amount = 0;

@@ -53,10 +53,9 @@ public class MapSceneButtons : MonoBehaviour
 		homeButton.transform.localPosition = groupCenter + new Vector3(-homeSize.x/2-padding-messageSize.x/2, 0, 0);
 		messageButton.transform.localPosition = groupCenter + new Vector3(0,0,0);
 		
-		// This reads the home button's position despite its name, so share is stacked directly
-		// above home.
-		Vector3 messageLocalPosition = homeButton.transform.localPosition;
-		shareButton.transform.localPosition = messageLocalPosition + new Vector3(0, messageSize.y/2 + padding + shareSize.y/2, 0);
+		// Share is stacked directly above home.
+		Vector3 homeLocalPosition = homeButton.transform.localPosition;
+		shareButton.transform.localPosition = homeLocalPosition + new Vector3(0, messageSize.y/2 + padding + shareSize.y/2, 0);
 		
 		// Must run before UpdateCornerPromotionButton, which may move the Facebook button left
 		// afterwards.

@@ -68,7 +68,7 @@ public class MootScene : MonoBehaviour
 
 	private void BeginGame()
 	{
-		Application.LoadLevel(1);
+		Application.LoadLevel(Baklava.Scenes.Entry);
 	}
 
 	void OnDestroy()

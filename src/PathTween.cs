@@ -57,10 +57,10 @@ public class PathTween : MonoBehaviour {
 				seq.Kill();
 			}
 			
-			Holoville.HOTween.Tweener fakeTweener = HOTween.To(transform, duration, parms);
+			Holoville.HOTween.Tweener pathTweener = HOTween.To(transform, duration, parms);
 			seq = new Holoville.HOTween.Sequence();
 			
-			seq.Append(fakeTweener);
+			seq.Append(pathTweener);
 			seq.AppendInterval(timeBetweenLoops);
 			seq.loopType = loopType;
 			seq.loops = numLoops;	

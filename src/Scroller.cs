@@ -27,7 +27,7 @@ public class Scroller : MonoBehaviour
 	private bool isScrollBack;			
 	private bool isEnterOffsetZone;
 	
-	private bool isDraging;
+	private bool isDragging;
 
 	private float scrollBackY;
 	private float scrollPos;
@@ -235,7 +235,7 @@ public class Scroller : MonoBehaviour
 			return;
 		
 		ClearDeltaPos();
-		isDraging = true;		
+		isDragging = true;		
 		isScrollBack = false;
 		isScrollAnimPlaying = false;
 		isEnterOffsetZone = false;
@@ -245,42 +245,42 @@ public class Scroller : MonoBehaviour
 	
 	private void OnDragEnd(Gesture gesture)
 	{
-		if(!inputEnabled || !isDraging)
+		if(!inputEnabled || !isDragging)
 			return;
 		
-		float pos = gesture.deltaPosition.y;
+		float deltaPos = gesture.deltaPosition.y;
 		// Speed in pixels per second since the previous drag sample.
-		float fastDelta = (pos != 0) ? pos/(Time.time - dragTime) : 0;
-		AddDeltaPos(fastDelta);
+		float deltaPosVel = (deltaPos != 0) ? deltaPos/(Time.time - dragTime) : 0;
+		AddDeltaPos(deltaPosVel);
 		
 		
 		// The averaged pixel speed is scaled to world units per second and capped at maxSpeed in
 		// either direction.
-		scrollSpeed = orthoSize2 * (GetAvarageDeltaPos()/(float)Screen.height);
+		scrollSpeed = orthoSize2 * (GetAverageDeltaPos()/(float)Screen.height);
 		if(scrollSpeed> maxSpeed)
 			scrollSpeed = maxSpeed;
 		else if(scrollSpeed < -maxSpeed)
 			scrollSpeed = -maxSpeed;
 
 		isScrollAnimPlaying = true;			
-		isDraging = false;
+		isDragging = false;
 
 
 	}
 	
 	private void OnDrag(Gesture gesture)
 	{		
-		if(!inputEnabled || !isDraging)
+		if(!inputEnabled || !isDragging)
 			return;
 		
-		float pos = gesture.deltaPosition.y;
+		float deltaPos = gesture.deltaPosition.y;
 		float time = Time.time;
-		float fastDelta = (pos != 0) ? pos/(time - dragTime) : 0;		
+		float deltaPosVel = (deltaPos != 0) ? deltaPos/(time - dragTime) : 0;		
 		
-		AddDeltaPos(fastDelta);		
+		AddDeltaPos(deltaPosVel);		
 		dragTime = time;		    
 		
-		float newScrollPos = scrollPos + orthoSize2 * (pos/(float)Screen.height);
+		float newScrollPos = scrollPos + orthoSize2 * (deltaPos/(float)Screen.height);
 		// Past an edge the drag is damped: movement shrinks linearly with overscroll and reaches
 		// zero at offScreenMargin.
 		if(newScrollPos < scrollMax ||  scrollPos > scrollMin)
@@ -292,7 +292,7 @@ public class Scroller : MonoBehaviour
 				offScreenRate = scrollPos - scrollMin;
 				
 			float rate  = Mathf.Clamp(offScreenRate/offScreenMargin, 0f, 1f);
-			newScrollPos = scrollPos + orthoSize2 * (pos/(float)Screen.height) * (1f - rate) * 0.75f;
+			newScrollPos = scrollPos + orthoSize2 * (deltaPos/(float)Screen.height) * (1f - rate) * 0.75f;
 		}
 		SetScroll(newScrollPos);
 	}
@@ -326,7 +326,7 @@ public class Scroller : MonoBehaviour
 	/// Zero samples are skipped, so pauses in a drag do not lower the fling speed; with no samples
 	/// the result is 0.
 	/// </summary>
-	float GetAvarageDeltaPos()
+	float GetAverageDeltaPos()
 	{
 		float sum = 0;
 		int count = 0;		

@@ -47,16 +47,16 @@ public class StarDisplay : MonoBehaviour
 		GameObject star = (GameObject)Instantiate(starParticle);
 		star.renderer.sortingLayerName = "FrontUI";
 		star.renderer.sortingOrder = 10;
-		star.layer = 9;		
+		star.layer = Baklava.CameraLayers.FrontUI;		
 
 		Vector3 starPos = stars[i].transform.position;
 		// The star's screen point on the UI camera is turned into a world point for the main
 		// camera, so the particle appears over the star.
-		Vector3 lvlmapCamPos = UIController.shared.UICamera().WorldToScreenPoint(starPos);
+		Vector3 starScreenPos = UIController.shared.UICamera().WorldToScreenPoint(starPos);
 		
 		Camera mainPlayCamera = UIController.shared.MainCamera();	
 		
-		star.transform.position = mainPlayCamera.ScreenToWorldPoint(lvlmapCamPos);
+		star.transform.position = mainPlayCamera.ScreenToWorldPoint(starScreenPos);
 				
 		stars[i].SetActive(true);
 		

@@ -85,7 +85,7 @@ public class StarterPackPopup : SmallBaklavaPopup {
   }
 
   void PurchaseButtonPressed() {
-    bool success = UserData.current.MakeIAP(unibillId);
+    UserData.current.MakeIAP(unibillId);
   }
 
   /// <summary>
@@ -112,15 +112,15 @@ public class StarterPackPopup : SmallBaklavaPopup {
       purchaseButton.isActive = true;
 
       string buyPriceText = null;
-      string smallerPriceText = null;
+      string regularPriceText = null;
 
       PurchasableItem buyItem = Unibiller.GetPurchasableItemById(unibillId);
       if (buyItem != null) {
         buyPriceText = Functions.PriceTextForUnibillItem(buyItem);
       }
-      PurchasableItem largerItem = Unibiller.GetPurchasableItemById(regularPriceUnibillId);
-      if (largerItem != null) {
-        smallerPriceText = Functions.PriceTextForUnibillItem(largerItem);
+      PurchasableItem regularPriceItem = Unibiller.GetPurchasableItemById(regularPriceUnibillId);
+      if (regularPriceItem != null) {
+        regularPriceText = Functions.PriceTextForUnibillItem(regularPriceItem);
       }
 
       if (buyPriceText == null) {
@@ -128,7 +128,7 @@ public class StarterPackPopup : SmallBaklavaPopup {
         buttonLabel.UpdateWithStringOverride("N/A");
       } else {
         priceLabel.text = buyPriceText;
-        regularPriceLabel.text = smallerPriceText;
+        regularPriceLabel.text = regularPriceText;
         buttonLabel.UpdateStringKey("STORE/BUY_NOW_EXCLAMATION");
       }
     }

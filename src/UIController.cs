@@ -406,7 +406,7 @@ public class UIController : MonoBehaviour
         {
             // In scene 2, the map, the dashboard stays visible even with no popups open. Every
             // other scene hides it once the last popup closes.
-            if (Application.loadedLevel != 2)
+            if (Application.loadedLevel != Baklava.Scenes.Map)
             {
                 HideDashboard();
             }
@@ -449,7 +449,7 @@ public class UIController : MonoBehaviour
     /// </summary>
     private void EnableBaseLayerInput()
     {
-        if (Application.loadedLevel == 2)
+        if (Application.loadedLevel == Baklava.Scenes.Map)
         {
             LevelMap levelMap = FindObjectOfType<LevelMap>();
             levelMap.ExternalSetInputEnabled(true);
@@ -461,12 +461,12 @@ public class UIController : MonoBehaviour
             mapButtons.GetComponent<TouchInputValve>().SetTouchInputEnabled(true);
         }
         
-        if (Application.loadedLevel == 3)
+        if (Application.loadedLevel == Baklava.Scenes.Game)
         {
             GameController.shared.SetGameInputEnabled(true);
         }
         
-        if (Application.loadedLevel == 1)
+        if (Application.loadedLevel == Baklava.Scenes.Entry)
         {
             SplashScreen entryScene = FindObjectOfType<SplashScreen>();
             entryScene.EnableInput();
@@ -492,7 +492,7 @@ public class UIController : MonoBehaviour
             levelButtonsParentInput.GetComponent<TouchInputValve>().SetTouchInputEnabled(false);
         }
         
-        if (Application.loadedLevel == 2)
+        if (Application.loadedLevel == Baklava.Scenes.Map)
         {
             LevelMap levelMap = FindObjectOfType<LevelMap>();
             levelMap.ExternalSetInputEnabled(false);
@@ -501,12 +501,12 @@ public class UIController : MonoBehaviour
             mapButtons.GetComponent<TouchInputValve>().SetTouchInputEnabled(false);
         }
         
-        if (Application.loadedLevel == 3)
+        if (Application.loadedLevel == Baklava.Scenes.Game)
         {
             GameController.shared.SetGameInputEnabled(false);
         }
         
-        if (Application.loadedLevel == 1)
+        if (Application.loadedLevel == Baklava.Scenes.Entry)
         {
             SplashScreen entryScene = FindObjectOfType<SplashScreen>();
             entryScene.DisableInput();
@@ -603,11 +603,11 @@ public class UIController : MonoBehaviour
     {
         // AuthenticationManager is told the origin of the map load: from the entry scene, or from
         // any scene other than the map. Reloading the map from the map tells it nothing.
-        if (Application.loadedLevel == 1)
+        if (Application.loadedLevel == Baklava.Scenes.Entry)
         {
             AuthenticationManager.shared.WillLoadMapSceneFromEntry();
         }
-        else if (Application.loadedLevel != 2)
+        else if (Application.loadedLevel != Baklava.Scenes.Map)
         {
             AuthenticationManager.shared.WillLoadMapSceneFromGame();
         }
@@ -634,11 +634,11 @@ public class UIController : MonoBehaviour
             openCurrentLevelWhenMapSceneLoads = false;
         }
         
-        if (Application.loadedLevel == 1)
+        if (Application.loadedLevel == Baklava.Scenes.Entry)
         {
             AuthenticationManager.shared.WillLoadMapSceneFromEntry();
         }
-        else if (Application.loadedLevel != 2)
+        else if (Application.loadedLevel != Baklava.Scenes.Map)
         {
             AuthenticationManager.shared.WillLoadMapSceneFromGame();
         }
@@ -697,10 +697,10 @@ public class UIController : MonoBehaviour
             authManObject.AddComponent<AuthenticationManager>();
             authManObject.name = "AuthenticationManager";
 
-            GameObject userDatObject = new GameObject();
-            userDatObject.transform.parent = transform;
-            userDatObject.AddComponent<UserData>();
-            userDatObject.name = "UserData";
+            GameObject userDataObject = new GameObject();
+            userDataObject.transform.parent = transform;
+            userDataObject.AddComponent<UserData>();
+            userDataObject.name = "UserData";
 
             BaklavaFoxAdManager.StartSession();
 
@@ -732,7 +732,7 @@ public class UIController : MonoBehaviour
             
              // No audio is set up in scene 0. It is created on the first later scene, in
              // OnLevelWasLoaded.
-             if (audioManager == null && Application.loadedLevel != 0)
+             if (audioManager == null && Application.loadedLevel != Baklava.Scenes.Moot)
             {
                 SetupAudioManager();
             }
@@ -756,10 +756,10 @@ public class UIController : MonoBehaviour
         I2.Loc.LocalizationManager.CurrentLanguageCode = "ja";
 
         lastTime = Time.unscaledTime;
-        // Despite its name, isIntro is true for every scene except 0. Scene 0 still has touch
-        // disabled, but without the dark block layer.
-        bool isIntro = Application.loadedLevel != 0;
-        StartWait(isIntro);
+        // The block layer shows in every scene except 0. Scene 0 still has touch disabled, but
+        // without the dark block layer.
+        bool showBlockLayer = Application.loadedLevel != Baklava.Scenes.Moot;
+        StartWait(showBlockLayer);
         
         BaklavaAchievementManager.shared.Init();
         AuthenticationManager.shared.Init(gameSparks);
@@ -771,7 +771,7 @@ public class UIController : MonoBehaviour
         
         dashboard.Init();
 
-        if (Application.loadedLevel == 2)
+        if (Application.loadedLevel == Baklava.Scenes.Map)
         {
             ShowDashboard();
         }
@@ -1277,9 +1277,9 @@ public class UIController : MonoBehaviour
                 DisableBaseLayerInput();
             }
 
-            if (sceneID == 2)
+            if (sceneID == Baklava.Scenes.Map)
             {
-                BaklavaFoxAdManager.CanAskForReview();
+                BaklavaFoxAdManager.AskForReview();
 
                 // Push registration is requested only once more than 8 levels are unlocked, each
                 // time the map loads.
@@ -1310,13 +1310,13 @@ public class UIController : MonoBehaviour
             }
 
             // Runs on the first arrival at the entry scene only.
-            if (sceneID == 1 && !didInitIntoEntryScene)
+            if (sceneID == Baklava.Scenes.Entry && !didInitIntoEntryScene)
             {
                 didInitIntoEntryScene = true;
                 BaklavaAchievementManager.shared.GameInittedToSplashScreen();
             }
             
-            if (audioManager == null && sceneID != 0)
+            if (audioManager == null && sceneID != Baklava.Scenes.Moot)
             {
                 SetupAudioManager();
             }
@@ -1329,7 +1329,7 @@ public class UIController : MonoBehaviour
     {
         // Repeats the caller's checks so it cannot create a second audio manager or run in scene
         // 0. The prefab is loaded by the name "AudioManager" from Resources.
-        if (_shared == this && audioManager == null && Application.loadedLevel != 0)
+        if (_shared == this && audioManager == null && Application.loadedLevel != Baklava.Scenes.Moot)
         {
             GameObject audioManagerPrefab = Resources.Load<GameObject>("AudioManager");
             

@@ -35,8 +35,8 @@ public class UIParent : MonoBehaviour
             _shared = shared;
             DontDestroyOnLoad(gameObject);
 
-            float padding = Screen.height / 1136f;
-            transform.localScale = new Vector3(padding, padding, 1);
+            float scale = Screen.height / 1136f;
+            transform.localScale = new Vector3(scale, scale, 1);
         }
     }
 }

@@ -73,7 +73,7 @@ public class UserData : MonoBehaviour {
 		public int lastCompletedLevel;
 		public int lives = 5;
 		public int freeHardCoin;
-		public int maxLives = 5;
+		public int maxLives = UserData.initialMaxLives;
 		public int livesInBasket;
 		public int introDisplayed;
 		public string lastAdjustedVersion = "1.0.0";
@@ -130,7 +130,7 @@ public class UserData : MonoBehaviour {
 			softCoin = 0;
 			hardCoin  = 0;
 			lives = 5;
-			maxLives = 5;
+			maxLives = UserData.initialMaxLives;
 		}
 
 		public void DisplayedUnlockForPowerUp(PowerUpType puType) {
@@ -618,8 +618,8 @@ public class UserData : MonoBehaviour {
 					long secondsPassed = now - this.timeStartForLifeRefillCounter;
 					int fullRefillsPassed = (int)(secondsPassed / UserData.secondsForLifeRefill);
 					lives = Mathf.Min(this.maxLives, this.lives + fullRefillsPassed);
-					long dangle = secondsPassed - (fullRefillsPassed * UserData.secondsForLifeRefill);
-					this.timeStartForLifeRefillCounter = now - dangle;
+					long leftoverSeconds = secondsPassed - (fullRefillsPassed * UserData.secondsForLifeRefill);
+					this.timeStartForLifeRefillCounter = now - leftoverSeconds;
 					if (lives == this.maxLives) {
 						this.timeStartForLifeRefillCounter = now;
 					}
@@ -639,8 +639,8 @@ public class UserData : MonoBehaviour {
 						// Takes only the final character of the node name as the pass number, so
 						// "P3" maps to 3.
 						string keyStr = friendsNode.Name.Substring(friendsNode.Name.Length - 1, 1);
-						int num = XmlConvert.ToInt32(keyStr);
-						roadBlockPassesFromFriends[num] = friendsNode.InnerText;
+						int passNumber = XmlConvert.ToInt32(keyStr);
+						roadBlockPassesFromFriends[passNumber] = friendsNode.InnerText;
 					}
 				} else if(node.Name == "numRoadBlocksUnlocked") {
 					this.numRoadBlocksUnlocked = XmlConvert.ToInt32(node.InnerText);
@@ -733,8 +733,8 @@ public class UserData : MonoBehaviour {
 	public int lastUnlockedLevel {
 		get {
 			int retval = core.lastCompletedLevel + 1;
-			int numLevels = (int)LevelData.NumLevels();
-			retval = Mathf.Min(retval, numLevels);
+			int numLevelData = LevelData.NumLevels();
+			retval = Mathf.Min(retval, numLevelData);
 			retval = Mathf.Min(retval, LevelMap.numNodes - 1);
 			return retval;
 		}
@@ -1222,19 +1222,19 @@ public class UserData : MonoBehaviour {
 					int amount = data.GetInt(BaklavaData.DataFunctions.ShortCodeForPowerUpType(type)).Value;
 					this.core.powerUps[type] = amount; 
 				}
-				GSData lTestData = data.GetObject("levelProgress");
-				if (lTestData != null) {
+				GSData levelProgress = data.GetObject("levelProgress");
+				if (levelProgress != null) {
 					for (int i = 0; i < UserData.numLevels; i++) {
 						// Server level keys are 0-based: "L0" is the first level and matches
 						// levelStatuses[0].
-						GSData lTestLevelData = lTestData.GetObject("L" + i);
-						if (lTestLevelData != null) {
+						GSData levelProgressEntry = levelProgress.GetObject("L" + i);
+						if (levelProgressEntry != null) {
 							int score = -1;
 							// Accepts both the long key names and the short ones, "SC" and "ST".
-							string scoreKey = (lTestLevelData.ContainsKey("LevelScore"))? "LevelScore": "SC";
-							long? scoreL = lTestLevelData.GetNumber(scoreKey);
+							string scoreKey = (levelProgressEntry.ContainsKey("LevelScore"))? "LevelScore": "SC";
+							long? scoreL = levelProgressEntry.GetNumber(scoreKey);
 							if (scoreL == null) {
-								string scoreStr = lTestLevelData.GetString(scoreKey);
+								string scoreStr = levelProgressEntry.GetString(scoreKey);
 								score = XmlConvert.ToInt32(scoreStr);
 							} else {
 								score = (int)scoreL;
@@ -1248,10 +1248,10 @@ public class UserData : MonoBehaviour {
 								}
 							}
 							int stars = -1;
-							string starsKey = (lTestLevelData.ContainsKey("LevelStars"))? "LevelStars": "ST";
-							long? starsL = lTestLevelData.GetNumber(starsKey);
+							string starsKey = (levelProgressEntry.ContainsKey("LevelStars"))? "LevelStars": "ST";
+							long? starsL = levelProgressEntry.GetNumber(starsKey);
 							if (starsL == null) {
-								string starsStr = lTestLevelData.GetString(starsKey);
+								string starsStr = levelProgressEntry.GetString(starsKey);
 								stars = XmlConvert.ToInt32(starsStr);
 							} else {
 								stars = (int)starsL;

@@ -15,7 +15,7 @@ namespace SmartBeat
 			}
 			// The enabled flag is read once at Awake, so later changes to it are not picked up
 			// here.
-			SmartBeat.init (appID, enabled ());
+			SmartBeat.init (appID, smartBeatsEnabled ());
 			init ();
 		}
 
@@ -23,7 +23,7 @@ namespace SmartBeat
 		{
 		}
 		
-		private bool enabled ()
+		private bool smartBeatsEnabled ()
 		{
 			return HandShakeManager.shared.smartBeatsEnabled;
 		}
